@@ -1157,8 +1157,7 @@ namespace Zalritor
                 string wwayMsg = "WRONG WAY!";
                 if (g.lastInformMsg != wwayMsg)
                 {
-                    g.inform(wwayMsg,
-                            addToChat: false);
+                    g.inform(wwayMsg);
                 }
             }
             addHealth(-100, PlayerEntity.InjuryCause.Suicide);

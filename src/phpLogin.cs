@@ -140,8 +140,8 @@ public class phpLogin : MonoBehaviour {
             if (ids.Length > 1) {
 
                 // Decrypt:
-                byte[] key = FromHexString("AES_KEY_HEX_PLACEHOLDER");
-                byte[] iv = FromHexString("AES_IV_HEX_PLACEHOLDER");
+                byte[] key = FromHexString("3f9a1c4e7b2d8f60a5c31e9b7d4f2a86");
+                byte[] iv = FromHexString("c07e4b19a2f3d5e8916b0c7a3e5f2d41");
                 string encryptedAppID = ids[0];
                 string decryptedAppID = DecryptMessage(encryptedAppID, key, iv);
 

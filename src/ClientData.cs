@@ -1,0 +1,3 @@
+namespace Zalritor {
+	public class ClientData { }
+}

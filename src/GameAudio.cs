@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Zalritor {
+	public class GameAudio : MonoBehaviour {
+	}
+}

@@ -1,0 +1,5 @@
+namespace Zalritor {
+	public class GameChoices {
+		public int chosenRoomMaxLevel = -1;
+	}
+}

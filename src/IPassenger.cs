@@ -1,0 +1,5 @@
+namespace Zalritor {
+	public interface IPassenger {
+		void jumpOutOfHoldZone(bool rescued);
+	}
+}

@@ -1,0 +1,5 @@
+namespace Zalritor {
+	public class NetworkStatus {
+		public static NetStatus curStatus;
+	}
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace Zalritor {
+	public class SuperWheel : MonoBehaviour {
+		public WheelCollider wheelCol;
+		public float torqueCoef = 20f;
+		public float groundDist = 0.5f;
+		[System.NonSerialized] public bool isGrounded, onGround, touchingTerrain;
+		mgCar car;
+
+		void Awake() {
+			if (!wheelCol) wheelCol = GetComponent<WheelCollider>();
+			car = GetComponentInParent<mgCar>();
+		}
+
+		void FixedUpdate() {
+			if (!wheelCol) return;
+			if (car) wheelCol.motorTorque = car.engineThrottle * torqueCoef;
+			isGrounded = wheelCol.isGrounded;
+			Vector3 p = transform.position;
+			float reach = wheelCol.radius + wheelCol.suspensionDistance;
+			RaycastHit hit;
+			onGround = isGrounded || (Physics.Raycast(new Ray(p, -transform.up), out hit, reach + groundDist, -1) && hit.transform.root != transform.root);
+			Terrain ter = Terrain.activeTerrain;
+			touchingTerrain = isGrounded && ter && p.y - reach <= ter.SampleHeight(p) + ter.transform.position.y + 0.1f;
+		}
+	}
+}
