@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Zalritor {
 	public class SuperWheel : MonoBehaviour {
 		public WheelCollider wheelCol;
-		public float torqueCoef = 20f;
+		// Per unit of car mass: a held full throttle (engineThrottle near 66) gives about 8 m/s² on four wheels.
+		public float torqueCoef = 0.015f;
 		public float groundDist = 0.5f;
 		[System.NonSerialized] public bool isGrounded, onGround, touchingTerrain;
 		mgCar car;
@@ -15,7 +16,7 @@ namespace Zalritor {
 
 		void FixedUpdate() {
 			if (!wheelCol) return;
-			if (car) wheelCol.motorTorque = car.engineThrottle * torqueCoef;
+			if (car && car.rb) wheelCol.motorTorque = car.engineThrottle * torqueCoef * car.rb.mass;
 			isGrounded = wheelCol.isGrounded;
 			Vector3 p = transform.position;
 			float reach = wheelCol.radius + wheelCol.suspensionDistance;

@@ -523,7 +523,6 @@ public class phpLogin : MonoBehaviour {
                 };
                 case "createdIPAccount": {
                     guiMode = "login";
-                    isGuest = false;
                     www.Dispose();
                     StartCoroutine( Login() );
                     yield break;

@@ -1,0 +1,65 @@
+// The start: loads the scene named on the command line and runs its frames, reading standard input as the keyboard.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Zalritor.Example {
+	public static class Program {
+		public static int Main(string[] args) {
+			Scenes.init();
+			SceneManager.LoadScene(args.Length > 0 ? args[0] : "Lobby");
+			string line;
+			while ((line = Console.ReadLine()) != null) {
+				run(line.Trim());
+			}
+			Scenes.server.Stop();
+			return 0;
+		}
+
+		public static void run(string line) {
+			string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0) return;
+			switch (w[0]) {
+				case "wait": EngineLoop.Step(int.Parse(w[1])); break;
+				case "hold": hold(w[1], true); EngineLoop.Step(int.Parse(w[2])); hold(w[1], false); break;
+				case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0); break;
+				case "type": field(w[1]).text = w.Length > 2 ? w[2] : ""; break;
+				case "click": click(w[1]); break;
+				case "load": SceneManager.LoadScene(w[1]); break;
+				case "screen": screen(); break;
+				default: Console.WriteLine("unknown command: " + line); break;
+			}
+		}
+
+		static void hold(string key, bool held) {
+			if (key == "Jump" || key == "Turbo") Input.SetButton(key, held);
+			else if (key.EndsWith("+") || key.EndsWith("-")) Input.SetAxis(key.Substring(0, key.Length - 1), held ? (key.EndsWith("+") ? 1 : -1) : 0);
+			else if (key == "Mouse0" || key == "Mouse1") Input.SetMouseButton(key[5] - '0', held);
+			else Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), key), held);
+		}
+
+		static InputField field(string name) {
+			LoginPanel p = LoginPanel.s;
+			return name == "login" ? p.inputLogin : name == "pass" ? p.inputPass : p.inputNickname;
+		}
+
+		static void click(string button) {
+			switch (button) {
+				case "login": phpLogin.s.startLogin(); break;
+				case "guest": phpLogin.s.playAsGuest(); break;
+				case "newAccount": LoginPanel.s.SetMode(LoginPanel.LoginPanelMode.NewAccount); break;
+				case "logout": phpLogin.logout(); break;
+			}
+		}
+
+		public static void screen() {
+			Console.WriteLine("--- screen ---");
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text.Length > 0)) Console.WriteLine(t.name + ": " + t.text);
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<TextMesh>().Where(t => t.text.Length > 0)) Console.WriteLine(t.name + ": " + t.text);
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<InputField>().Where(t => t.enabled)) Console.WriteLine(t.name + ": [" + t.text + "]");
+			Console.WriteLine("--------------");
+		}
+	}
+}

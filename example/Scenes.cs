@@ -1,0 +1,190 @@
+// The game's scenes (Lobby, Arena, Race), built from the game's own classes as a Unity scene would place them.
+using System;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Zalritor.Example {
+	public static class Scenes {
+		public static PhpGameServer server;
+		public static string host;
+		static GameObject carPrefab, dmgTxtPrefab;
+
+		public static void init() {
+			if (server != null) return;
+			server = new PhpGameServer("Zalritor", "php");
+			host = server.Start();
+			SceneManager.Register("Lobby", lobby);
+			SceneManager.Register("Arena", () => arena(false));
+			SceneManager.Register("Race", () => arena(true));
+			carPrefab = car();
+			dmgTxtPrefab = obj("dmgTxt", null, Vector3.zero);
+			dmgTxtPrefab.AddComponent<TextMesh>();
+			dmgTxtPrefab.AddComponent<MeshRenderer>();
+			EngineLoop.MakePrefab(carPrefab);
+			EngineLoop.MakePrefab(dmgTxtPrefab);
+		}
+
+		public static GameObject obj(string name, GameObject parent, Vector3 pos) {
+			GameObject go = new GameObject(name);
+			if (parent) go.transform.SetParent(parent.transform);
+			go.transform.position = pos;
+			return go;
+		}
+
+		static T add<T>(GameObject go, Action<T> set = null) where T : Component {
+			bool active = go.activeSelf;
+			go.SetActive(false);
+			T c = go.AddComponent<T>();
+			if (set != null) set(c);
+			go.SetActive(active);
+			return c;
+		}
+
+		static T ui<T>(string name, GameObject parent) where T : Component {
+			return obj(name, parent, Vector3.zero).AddComponent<T>();
+		}
+
+		static BoxCollider box(string name, GameObject parent, Vector3 pos, Vector3 size, bool trigger) {
+			BoxCollider b = obj(name, parent, pos).AddComponent<BoxCollider>();
+			b.size = size;
+			b.isTrigger = trigger;
+			return b;
+		}
+
+		static void gameData() {
+			add<GameData>(obj("GameData", null, Vector3.zero), d => {
+				d.settings = ScriptableObject.CreateInstance<GameSettings>();
+				d.settings.host = host;
+				d.settings.carPrefabs = new GameObject[] { carPrefab };
+				d.settings.dmgTxtPrefab = dmgTxtPrefab;
+			});
+		}
+
+		static void lobby() {
+			gameData();
+			GameObject canvas = obj("Canvas", null, Vector3.zero);
+			add<LoginPanel>(obj("LoginPanel", canvas, Vector3.zero), p => {
+				p.inputLogin = ui<InputField>("inputLogin", p.gameObject);
+				p.inputPass = ui<InputField>("inputPass", p.gameObject);
+				p.nicknameRow = obj("nicknameRow", p.gameObject, Vector3.zero);
+				p.inputNickname = ui<InputField>("inputNickname", p.nicknameRow);
+				p.txtInfo = ui<Text>("txtInfo", p.gameObject);
+				p.lockFormsObj = obj("lockForms", p.gameObject, Vector3.zero);
+			});
+			add<SplashUI>(obj("SplashUI", canvas, Vector3.zero), s => {
+				s.lobbyPanel = obj("LobbyPanel", s.gameObject, Vector3.zero);
+				s.txtNickname = ui<Text>("txtNickname", s.lobbyPanel);
+				s.txtLevel = ui<Text>("txtLevel", s.lobbyPanel);
+				s.txtXP = ui<Text>("txtXP", s.lobbyPanel);
+				s.txtRank = ui<Text>("txtRank", s.lobbyPanel);
+				s.txtBucks = ui<Text>("txtBucks", s.lobbyPanel);
+			});
+			add<WrongVersionPanel>(obj("WrongVersionPanel", canvas, Vector3.zero), w => {
+				w.panel = obj("panel", w.gameObject, Vector3.zero);
+				w.txtMsg = ui<Text>("txtWrongVersion", w.panel);
+			});
+			add<SuperChat>(obj("SuperChat", canvas, Vector3.zero), c => c.txtLobbyPlayers = ui<Text>("txtLobbyPlayers", c.gameObject));
+			add<phpLogin>(obj("phpLogin", null, Vector3.zero));
+		}
+
+		static void arena(bool race) {
+			gameData();
+			GameObject cam = obj("Main Camera", null, new Vector3(0, 10, -20));
+			cam.tag = "MainCamera";
+			cam.AddComponent<Camera>();
+			cam.AddComponent<AudioSource>();
+			foreach (string n in new[] { "infoTxt", "infoTxtBottom" }) {
+				GameObject t = obj(n, cam, cam.transform.position + new Vector3(0, n == "infoTxt" ? 1 : -1, 5));
+				t.AddComponent<TextMesh>();
+				t.AddComponent<MeshRenderer>();
+			}
+			GameObject ground = box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(600, 1, 600), false).gameObject;
+			ground.layer = LayerMask.NameToLayer("Ground");
+			foreach (string team in new[] { "blue", "red" }) {
+				float z = team == "blue" ? -80 : 80;
+				add<Base>(obj("BaseTeam-" + team, null, new Vector3(0, 0, z)), b => {
+					obj("spawnPos", b.gameObject, new Vector3(0, 1.2f, z)).transform.rotation = Quaternion.Euler(0, team == "blue" ? 0 : 180, 0);
+					GameObject fw = obj("Fireworks", b.gameObject, new Vector3(0, 5, z));
+					fw.AddComponent<FinishBox>();
+					obj("sparks", fw, fw.transform.position).SetActive(false);
+				});
+				if (!race) {
+					box("baseTrig-" + team, null, new Vector3(0, 1, z), new Vector3(20, 6, 20), true);
+					box("flag-" + team, null, new Vector3(0, 1.5f, z + (team == "blue" ? -15 : 15)), new Vector3(3, 3, 3), true).gameObject.AddComponent<Flag>();
+				}
+			}
+			if (race) {
+				add<Paths>(obj("Paths", null, Vector3.zero), p => {
+					for (int i = 0; i < 24; i++) {
+						float a = i * Mathf.PI * 2 / 24;
+						obj("point" + i, p.gameObject, new Vector3(80 * Mathf.Cos(a) - 80, 0, 80 * Mathf.Sin(a))).transform.rotation = Quaternion.LookRotation(new Vector3(-Mathf.Sin(a), 0, Mathf.Cos(a)));
+					}
+				});
+			}
+			GameObject canvas = obj("Canvas", null, Vector3.zero);
+			add<CanvasGame>(canvas, c => {
+				c.txtClock = ui<Text>("txtClock", canvas);
+				c.txtStats = ui<Text>("txtStats", canvas);
+				c.txtAltitude = ui<Text>("txtAltitude", canvas);
+				c.txtResults = ui<Text>("txtResults", canvas);
+				c.healthBarObj = obj("healthBar", canvas, Vector3.zero);
+				c.healthRect = c.healthBarObj.AddComponent<RectTransform>();
+				c.panelTeamInfo = obj("panelTeamInfo", canvas, Vector3.zero);
+				c.panelMoreGames = obj("panelMoreGames", canvas, Vector3.zero);
+				c.centeredReticle = obj("centeredReticle", canvas, Vector3.zero);
+			});
+			add<PauseMenuPanel>(obj("PauseMenu", canvas, Vector3.zero), p => {
+				p.panel = obj("pausePanel", p.gameObject, Vector3.zero);
+				ui<Text>("txtPaused", p.panel).text = "PAUSED";
+				p.panel.SetActive(false);
+			});
+			GameObject game = new GameObject("Game");
+			game.SetActive(false);
+			Game g = null;
+			if (race) {
+				GameManagerRace m = game.AddComponent<GameManagerRace>();
+				m.startSlots = obj("startSlots", game, Vector3.zero).transform;
+				for (int i = 0; i < 4; i++) obj("slot" + i, m.startSlots.gameObject, new Vector3(i % 2 * 4 - 2, 1.2f, -i / 2 * 6 - 4));
+				GameObject finish = box("FinishBox", null, new Vector3(0, 1, 0), new Vector3(30, 6, 2), true).gameObject;
+				g = game.AddComponent<Game>();
+				g.finishBox = finish.AddComponent<FinishBox>();
+				g.assignPlayMode = PlayMode.Race;
+				g.paths = Paths.s;
+			} else {
+				game.AddComponent<GameManager>();
+				g = game.AddComponent<Game>();
+				g.assignPlayMode = PlayMode.Arena;
+				g.assignArenaMode = ArenaMode.CaptureTheFlag;
+				game.AddComponent<FlagManager>();
+			}
+			g.isPlayLevel = true;
+			game.AddComponent<GameAudio>();
+			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
+			game.SetActive(true);
+			add<CarCam>(cam, c => c.arrowPointer = obj("arrowPointer", cam, Vector3.zero));
+		}
+
+		static GameObject car() {
+			GameObject c = obj("Car", null, new Vector3(0, 1.2f, 0));
+			c.SetActive(false);
+			Rigidbody rb = c.AddComponent<Rigidbody>();
+			rb.mass = 20;
+			c.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
+			GameObject body = obj("Body", c, c.transform.position);
+			body.AddComponent<MeshRenderer>();
+			c.AddComponent<mgCar>();
+			Nametag tag = c.GetComponent<Nametag>();
+			tag.txt = obj("Nametag", c, c.transform.position + Vector3.up * 2).AddComponent<TextMesh>();
+			c.AddComponent<CarSound>();
+			c.AddComponent<NetCar>();
+			foreach (Vector3 p in new[] { new Vector3(-1, -0.4f, 1.4f), new Vector3(1, -0.4f, 1.4f), new Vector3(-1, -0.4f, -1.4f), new Vector3(1, -0.4f, -1.4f) }) {
+				GameObject w = obj("Wheel", c, c.transform.position + p);
+				w.AddComponent<SuperWheel>().wheelCol = w.AddComponent<WheelCollider>();
+			}
+			c.SetActive(true);
+			return c;
+		}
+	}
+}
