@@ -55,6 +55,7 @@ namespace UnityEngine
 				o.parent = null;
 				return t;
 			}
+			EmptySerializedLists(c);
 			Attach(c);
 			EngineLoop.Sync(this);
 			return c;

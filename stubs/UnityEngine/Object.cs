@@ -92,12 +92,25 @@ namespace UnityEngine
 		static readonly object skip = new object();
 		static readonly Assembly engine = typeof(Object).Assembly;
 
+		static IEnumerable<FieldInfo> Serialized(Type type)
+		{
+			for (var t = type; t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || t.Assembly == engine || f.IsDefined(typeof(SerializeField)))) yield return f;
+		}
+
+		internal static void EmptySerializedLists(Component c)
+		{
+			if (c.GetType().Assembly == engine) return;
+			foreach (var f in Serialized(c.GetType()))
+				if (f.GetValue(c) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+					f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+		}
+
 		static void CopyFields(object s, object d, Dictionary<Object, Object> map)
 		{
-			for (var t = s.GetType(); t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				foreach (var f in Serialized(s.GetType()))
 				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || t.Assembly == engine || f.IsDefined(typeof(SerializeField)))) continue;
 					var v = f.GetValue(s);
 					v = v == null ? (typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(string) ? null : skip) : Val(v, map);
 					if (v != skip) f.SetValue(d, v);
