@@ -135,6 +135,7 @@ namespace Zalritor.Example {
 				c.panelMoreGames = obj("panelMoreGames", canvas, Vector3.zero);
 				c.centeredReticle = obj("centeredReticle", canvas, Vector3.zero);
 			});
+			canvas.AddComponent<Framerate>();
 			add<PauseMenuPanel>(obj("PauseMenu", canvas, Vector3.zero), p => {
 				p.panel = obj("pausePanel", p.gameObject, Vector3.zero);
 				ui<Text>("txtPaused", p.panel).text = "PAUSED";
@@ -153,7 +154,9 @@ namespace Zalritor.Example {
 				g.assignPlayMode = PlayMode.Race;
 				g.paths = Paths.s;
 			} else {
-				game.AddComponent<GameManager>();
+				GameObject spawns = obj("spawns", null, Vector3.zero);
+				game.AddComponent<GameManager>().spawnsParent = spawns.transform;
+				foreach (Vector3 p in new[] { new Vector3(-60, 1.2f, -60), new Vector3(60, 1.2f, -60), new Vector3(-60, 1.2f, 60), new Vector3(60, 1.2f, 60), new Vector3(0, 1.2f, 0) }) obj("spawn", spawns, p);
 				g = game.AddComponent<Game>();
 				g.assignPlayMode = PlayMode.Arena;
 				g.assignArenaMode = ArenaMode.CaptureTheFlag;
