@@ -29,6 +29,7 @@ namespace Zalritor.Example {
 				case "click": click(w[1]); break;
 				case "load": SceneManager.LoadScene(w[1]); break;
 				case "screen": screen(); break;
+				case "server": server(w[1], w.Length > 2 ? w[2] : null); break;
 				default: Console.WriteLine("unknown command: " + line); break;
 			}
 		}
@@ -38,6 +39,15 @@ namespace Zalritor.Example {
 			else if (key.EndsWith("+") || key.EndsWith("-")) Input.SetAxis(key.Substring(0, key.Length - 1), held ? (key.EndsWith("+") ? 1 : -1) : 0);
 			else if (key == "Mouse0" || key == "Mouse1") Input.SetMouseButton(key[5] - '0', held);
 			else Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), key), held);
+		}
+
+		static void server(string name, string value) {
+			if (name == "stop") { Scenes.server.Stop(); return; }
+			string[] a = value.Split(' ');
+			if (name == "account") { Scenes.server.AddAccount(a[0], a[1], a[2], int.Parse(a[3])); return; }
+			var f = typeof(GameServer.PhpGameServer).GetField(name);
+			if (f.GetValue(Scenes.server) is System.Collections.Generic.HashSet<string> set) set.Add(value);
+			else f.SetValue(Scenes.server, f.FieldType == typeof(int) ? int.Parse(value) : value);
 		}
 
 		static InputField field(string name) {

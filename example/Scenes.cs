@@ -70,6 +70,7 @@ namespace Zalritor.Example {
 				p.inputPass = ui<InputField>("inputPass", p.gameObject);
 				p.nicknameRow = obj("nicknameRow", p.gameObject, Vector3.zero);
 				p.inputNickname = ui<InputField>("inputNickname", p.nicknameRow);
+				p.nicknameRow.SetActive(false);
 				p.txtInfo = ui<Text>("txtInfo", p.gameObject);
 				p.lockFormsObj = obj("lockForms", p.gameObject, Vector3.zero);
 			});

@@ -126,7 +126,8 @@ public class phpLogin : MonoBehaviour {
         string respText = www.text();
         if (respText.Contains("inform-") ) {
             respText = respText.Replace("inform-", "");
-            formText = respText;
+            isUnableToConnect = true;
+            LoginPanel.s.txtInfo.text = respText;
             www.Dispose();
             yield break;
         }
