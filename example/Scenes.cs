@@ -163,6 +163,7 @@ namespace Zalritor.Example {
 				game.AddComponent<FlagManager>();
 			}
 			g.isPlayLevel = true;
+			g.snd_music = new AudioClip();
 			game.AddComponent<GameAudio>();
 			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
 			game.SetActive(true);

@@ -56,6 +56,7 @@ namespace Zalritor {
 				resultsTime = Time.time;
 			} else if (Time.time - resultsTime >= resultsDuration) {
 				resultsTime = -1;
+				if (CanvasGame.s) CanvasGame.s.txtResults.text = "";
 				g.beginNextRound();
 				g.startFirstRound();
 				return;
