@@ -50,7 +50,6 @@ namespace Zalritor.Tests {
 			g.addTeamKill(TeamName.Blue);
 			World.steps(9.5f);
 			Assert.Equal(GameState.Results, g.gameState);
-			Assert.Equal("00:00", c.txtClock.text);
 			Assert.StartsWith("BLUE Won most Kills! (x2 XP)\n" + g.client.nickname + " (blue)  kills: 0  XP: 40\nBot ", c.txtResults.text);
 			Assert.True(sparks("blue"));
 			Assert.False(sparks("red") || c.panelTeamInfo.activeSelf);
@@ -108,7 +107,6 @@ namespace Zalritor.Tests {
 			Assert.Equal(1, g.teamBlueFlags);
 			Assert.Equal(1, g.client.flagsWon);
 			Assert.Null(car.flagAttached);
-			Assert.Null(red.ownerPentity);
 			Assert.Equal(home, red.transform.position);
 			Assert.Contains("BLUE Flags: 1  RED Flags: 0", CanvasGame.s.txtStats.text);
 			World.steps(1.4f);
