@@ -1,5 +1,6 @@
 // The game's scenes (Lobby, Arena, Race), built from the game's own classes as a Unity scene would place them.
 using System;
+using System.Reflection;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,7 +10,7 @@ namespace Zalritor.Example {
 	public static class Scenes {
 		public static PhpGameServer server;
 		public static string host;
-		static GameObject carPrefab, dmgTxtPrefab;
+		static GameObject carPrefab, dmgTxtPrefab, orbPrefab;
 
 		public static void init() {
 			if (server != null) return;
@@ -18,6 +19,9 @@ namespace Zalritor.Example {
 			SceneManager.Register("Lobby", lobby);
 			SceneManager.Register("Arena", () => arena(false));
 			SceneManager.Register("Race", () => arena(true));
+			orbPrefab = box("Orb", null, Vector3.zero, Vector3.one * 2, true).gameObject;
+			orbPrefab.AddComponent<Orb>();
+			EngineLoop.MakePrefab(orbPrefab);
 			carPrefab = car();
 			dmgTxtPrefab = obj("dmgTxt", null, Vector3.zero);
 			dmgTxtPrefab.AddComponent<TextMesh>();
@@ -113,6 +117,11 @@ namespace Zalritor.Example {
 				if (!race) {
 					box("baseTrig-" + team, null, new Vector3(0, 1, z), new Vector3(20, 6, 20), true);
 					box("flag-" + team, null, new Vector3(0, 1.5f, z + (team == "blue" ? -15 : 15)), new Vector3(3, 3, 3), true).gameObject.AddComponent<Flag>();
+					GameObject ff = box("ForceField-" + team, null, new Vector3(0, 3, z * 1.375f), new Vector3(40, 6, 1), false).gameObject;
+					ff.tag = ff.name;
+					ff.layer = LayerMask.NameToLayer("ForceField-off");
+					ff.AddComponent<MeshRenderer>();
+					ff.AddComponent<ForceField>();
 				}
 			}
 			if (race) {
@@ -136,6 +145,8 @@ namespace Zalritor.Example {
 				c.centeredReticle = obj("centeredReticle", canvas, Vector3.zero);
 			});
 			canvas.AddComponent<Framerate>();
+			add<Radar>(obj("Radar", canvas, Vector3.zero));
+			add<CarDash>(obj("CarDash", canvas, Vector3.zero), d => d.turboHighlight = obj("turboHighlight", d.gameObject, Vector3.zero));
 			add<PauseMenuPanel>(obj("PauseMenu", canvas, Vector3.zero), p => {
 				p.panel = obj("pausePanel", p.gameObject, Vector3.zero);
 				ui<Text>("txtPaused", p.panel).text = "PAUSED";
@@ -156,7 +167,7 @@ namespace Zalritor.Example {
 			} else {
 				GameObject spawns = obj("spawns", null, Vector3.zero);
 				game.AddComponent<GameManager>().spawnsParent = spawns.transform;
-				foreach (Vector3 p in new[] { new Vector3(-60, 1.2f, -60), new Vector3(60, 1.2f, -60), new Vector3(-60, 1.2f, 60), new Vector3(60, 1.2f, 60), new Vector3(0, 1.2f, 0) }) obj("spawn", spawns, p);
+				foreach (Vector3 p in new[] { new Vector3(-100, 1.2f, -60), new Vector3(100, 1.2f, -60), new Vector3(-100, 1.2f, 60), new Vector3(100, 1.2f, 60), new Vector3(0, 1.2f, 0) }) obj("spawn", spawns, p);
 				g = game.AddComponent<Game>();
 				g.assignPlayMode = PlayMode.Arena;
 				g.assignArenaMode = ArenaMode.CaptureTheFlag;
@@ -174,10 +185,20 @@ namespace Zalritor.Example {
 			c.SetActive(false);
 			Rigidbody rb = c.AddComponent<Rigidbody>();
 			rb.mass = 20;
+			rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
 			c.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
 			GameObject body = obj("Body", c, c.transform.position);
-			body.AddComponent<MeshRenderer>();
-			c.AddComponent<mgCar>();
+			MeshRenderer paint = body.AddComponent<MeshRenderer>(), trim = obj("Trim", c, c.transform.position).AddComponent<MeshRenderer>();
+			paint.material = new Material { name = "ColorMe_paint" };
+			trim.material = new Material { name = "CarTrim" };
+			obj("Gun", c, c.transform.position + Vector3.up).AddComponent<mgGun>().gameObject.SetActive(false);
+			c.AddComponent<RigAssembly>();
+			mgCar mc = c.AddComponent<mgCar>();
+			mc.enableIfClient = new[] { obj("Headlights", c, c.transform.position) };
+			mc.enableIfNotClient = new[] { obj("Blip", c, c.transform.position) };
+			mc.deathOrbPrefab = orbPrefab;
+			foreach (var f in new (string, object)[] { ("colorRenderers", new[] { paint, trim }), ("blueMat", new Material { name = "TeamBlue" }), ("redMat", new Material { name = "TeamRed" }) })
+				typeof(PlayerEntity).GetField(f.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mc, f.Item2);
 			Nametag tag = c.GetComponent<Nametag>();
 			tag.txt = obj("Nametag", c, c.transform.position + Vector3.up * 2).AddComponent<TextMesh>();
 			c.AddComponent<CarSound>();

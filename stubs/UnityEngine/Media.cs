@@ -1,4 +1,4 @@
-// Stand-in for Unity's Camera, audio, renderers, materials, textures, TextMesh and Light (the engine can't be had here): they keep their state, nothing is drawn or heard.
+// Stand-in for Unity's Camera, audio, renderers, materials, textures, TextMesh and Light (the engine can't be had here): they keep their state (a renderer's materials become its own copies on first use, as in Unity), nothing is drawn or heard.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -45,13 +45,14 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] ms = new Material[0];
+		[System.NonSerialized] bool own;
 		public bool enabled { get; set; } = true;
 		public Material material
 		{
-			get { if (ms.Length == 0) ms = new[] { new Material() }; return ms[0]; }
-			set { if (ms.Length == 0) ms = new Material[1]; ms[0] = value; }
+			get { if (ms.Length == 0) ms = new[] { new Material() }; if (!own) { own = true; for (int i = 0; i < ms.Length; i++) if (ms[i]) { var n = ms[i].name; ms[i] = (Material)ms[i].Clone(); ms[i].name = n + " (Instance)"; } } return ms[0]; }
+			set { if (ms.Length == 0) ms = new Material[1]; ms[0] = value; own = true; }
 		}
-		public Material[] materials { get { _ = material; return (Material[])ms.Clone(); } set => ms = (Material[])value.Clone(); }
+		public Material[] materials { get { _ = material; return (Material[])ms.Clone(); } set { ms = (Material[])value.Clone(); own = true; } }
 	}
 
 	public class MeshRenderer : Renderer { }
