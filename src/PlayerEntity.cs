@@ -995,7 +995,7 @@ namespace Zalritor {
 	          } 
 	        }
 					if (idealSpawn) {
-						float distToBase = Vector3.Distance(relativePos, idealSpawn.position);
+						float distToBase = Vector3.Distance(relativePos, spawnTF.position);
 						// Vehicles whose best spawn point is over 1.5 times the base distance fall
 						// back to spawnTF, raised 15 units with a random sideways shift.
 						if (isVehicle && closestDist > distToBase*1.5f) {
