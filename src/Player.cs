@@ -14,7 +14,7 @@ namespace Zalritor {
 		public Soldier soldier;
 		public NetPlayer netPlayer;
 		int xpEarned;
-		float timeKilled = -1000;
+		float timeKilled = -1000, timeDied = -1000;
 		bool selfDestructing;
 
 		public float secsSinceKilled { get { return Time.time - timeKilled; } }
@@ -49,7 +49,7 @@ namespace Zalritor {
 			}
 			car.init();
 			car.homeBase = teamNameEnum == TeamName.Blue ? Base.blue : Base.red;
-			car.OnDeath.AddListener(() => timeKilled = Time.time);
+			car.OnDeath.AddListener(() => timeDied = Time.time);
 			car.insertPlayer(this);
 			car.initPos();
 			if (isClient) car.assignUpgrades(phpLogin.getUpgradesList(phpLogin.getUpgradesTxt()));
@@ -83,6 +83,7 @@ namespace Zalritor {
 		public void revive() {
 			isAlive = true;
 			cSelfDestroy = 0;
+			timeKilled = timeDied;
 		}
 
 		public void selfDestruct(string msg) {
