@@ -23,6 +23,7 @@ namespace Zalritor.Tests {
 			phpLogin.loggedWithIP = phpLogin.formLogin = phpLogin.formPassword = phpLogin.formNickname = "";
 			phpLogin.curXP = phpLogin.initXP = 0;
 			PhotonNetwork.Disconnect();
+			PhotonNetwork.playerName = "";
 			SceneManager.LoadScene(scene);
 		}
 
