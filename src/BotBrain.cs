@@ -11,7 +11,7 @@ namespace Zalritor {
 
 		void FixedUpdate() {
 			if (!car) car = GetComponent<mgCar>();
-			if (!car || !car.hasPlayer || dead || !Game.s.gameActive || car.player.cFreezeMode > 0) return;
+			if (!car || !car.hasPlayer || dead || car.player.botIsFinished || !Game.s.gameActive || car.player.cFreezeMode > 0) return;
 			updateTarget();
 			if (car.pentityType == PentityType.Jet) return;
 			Vector2 v = getSteerVector();
@@ -20,7 +20,8 @@ namespace Zalritor {
 			cStuckframes = car.curVelMag < stuckSpeed ? cStuckframes + 1 : 0;
 			if (cStuckframes > maxStuckFrames) {
 				cStuckframes = 0;
-				reverseUntil = Time.time + reverseSecs;
+				if (car.isRaceBot) car.resetToTrack();
+				else reverseUntil = Time.time + reverseSecs;
 			}
 		}
 
@@ -47,7 +48,8 @@ namespace Zalritor {
 		public Vector2 getSteerVector() {
 			if (!car) return Vector2.zero;
 			Vector3 local = car.tf.InverseTransformPoint(botTargetPos);
-			float steer = Mathf.Clamp(Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg / 45f, -1, 1);
+			float yawRate = car.rb ? car.tf.InverseTransformDirection(car.rb.angularVelocity).y * Mathf.Rad2Deg : 0;
+			float steer = Mathf.Clamp((Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg - yawRate * 0.3f) / 45f, -1, 1);
 			if (Time.time < reverseUntil) return new Vector2(-steer, -1);
 			return new Vector2(steer, 1 - Mathf.Abs(steer) * 0.5f);
 		}

@@ -158,7 +158,7 @@ namespace Zalritor {
 			}
 		}
 		private bool _isAlive = true;
-		public bool isAlive { get { return _isAlive && (Game.s==null || Game.s.gameState == GameState.Battle || Game.s.gameState == GameState.FlagCaptured); } 
+		public bool isAlive { get { return _isAlive && (Game.s==null || Game.s.gameState == GameState.Battle || Game.s.gameState == GameState.FlagCaptured || Game.s.gameState == GameState.Racing); } 
 			set { _isAlive = value; }
 		}
 		[System.NonSerialized]
