@@ -146,9 +146,10 @@ namespace Zalritor.Example {
 			Game g = null;
 			if (race) {
 				GameManagerRace m = game.AddComponent<GameManagerRace>();
-				m.startSlots = obj("startSlots", game, Vector3.zero).transform;
+				m.startSlots = m.spawnsParent = obj("startSlots", game, Vector3.zero).transform;
 				for (int i = 0; i < 4; i++) obj("slot" + i, m.startSlots.gameObject, new Vector3(i % 2 * 4 - 2, 1.2f, -i / 2 * 6 - 4));
 				GameObject finish = box("FinishBox", null, new Vector3(0, 1, 0), new Vector3(30, 6, 2), true).gameObject;
+				box("ResetCube", null, new Vector3(-80, 1, 0), new Vector3(80, 6, 80), true);
 				g = game.AddComponent<Game>();
 				g.finishBox = finish.AddComponent<FinishBox>();
 				g.assignPlayMode = PlayMode.Race;
