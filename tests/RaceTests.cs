@@ -30,7 +30,7 @@ namespace Zalritor.Tests {
 			race(1);
 			mgCar b = bot();
 			int seen = 0, maxJump = 0, prev = 0;
-			for (int f = 0; f < 1000 && !b.player.botIsFinished; f++) {
+			for (int f = 0; f < 1000; f++) {
 				EngineLoop.Step(1);
 				if (b.player.botIsFinished) break;
 				seen |= 1 << b.curPathNum;
