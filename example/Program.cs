@@ -23,11 +23,16 @@ namespace Zalritor.Example {
 			if (w.Length == 0) return;
 			switch (w[0]) {
 				case "wait": EngineLoop.Step(int.Parse(w[1])); break;
-				case "hold": hold(w[1], true); EngineLoop.Step(int.Parse(w[2])); hold(w[1], false); break;
+				case "hold":
+					foreach (string k in w[1].Split(',')) hold(k, true);
+					EngineLoop.Step(int.Parse(w[2]));
+					foreach (string k in w[1].Split(',')) hold(k, false);
+					break;
 				case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0); break;
 				case "type": field(w[1]).text = w.Length > 2 ? w[2] : ""; break;
 				case "click": click(w[1]); break;
 				case "load": SceneManager.LoadScene(w[1]); break;
+				case "car": Game.chosenCarNum = int.Parse(w[1]); break;
 				case "screen": screen(); break;
 				default: Console.WriteLine("unknown command: " + line); break;
 			}
@@ -59,6 +64,8 @@ namespace Zalritor.Example {
 			foreach (var t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text.Length > 0)) Console.WriteLine(t.name + ": " + t.text);
 			foreach (var t in UnityEngine.Object.FindObjectsOfType<TextMesh>().Where(t => t.text.Length > 0)) Console.WriteLine(t.name + ": " + t.text);
 			foreach (var t in UnityEngine.Object.FindObjectsOfType<InputField>().Where(t => t.enabled)) Console.WriteLine(t.name + ": [" + t.text + "]");
+			PlayerEntity e = Game.s && Game.s.client ? Game.s.client.curEntity : null;
+			if (e) Console.WriteLine("view: " + e.name + " at " + e.transform.position + " heading " + Mathf.RoundToInt(e.transform.eulerAngles.y) + " speed " + e.rb.velocity.magnitude.ToString("F1") + " health " + Mathf.RoundToInt(e.health));
 			Console.WriteLine("--------------");
 		}
 	}

@@ -9,7 +9,7 @@ namespace Zalritor.Example {
 	public static class Scenes {
 		public static PhpGameServer server;
 		public static string host;
-		static GameObject carPrefab, dmgTxtPrefab;
+		static GameObject carPrefab, jetPrefab, dmgTxtPrefab;
 
 		public static void init() {
 			if (server != null) return;
@@ -18,11 +18,14 @@ namespace Zalritor.Example {
 			SceneManager.Register("Lobby", lobby);
 			SceneManager.Register("Arena", () => arena(false));
 			SceneManager.Register("Race", () => arena(true));
-			carPrefab = car();
+			SceneManager.Register("Lake", () => arena(false, 2));
+			carPrefab = car(false);
+			jetPrefab = car(true);
 			dmgTxtPrefab = obj("dmgTxt", null, Vector3.zero);
 			dmgTxtPrefab.AddComponent<TextMesh>();
 			dmgTxtPrefab.AddComponent<MeshRenderer>();
 			EngineLoop.MakePrefab(carPrefab);
+			EngineLoop.MakePrefab(jetPrefab);
 			EngineLoop.MakePrefab(dmgTxtPrefab);
 		}
 
@@ -57,8 +60,10 @@ namespace Zalritor.Example {
 			add<GameData>(obj("GameData", null, Vector3.zero), d => {
 				d.settings = ScriptableObject.CreateInstance<GameSettings>();
 				d.settings.host = host;
-				d.settings.carPrefabs = new GameObject[] { carPrefab };
+				d.settings.carPrefabs = new GameObject[] { carPrefab, jetPrefab };
 				d.settings.dmgTxtPrefab = dmgTxtPrefab;
+				d.curMapInfo = ScriptableObject.CreateInstance<MapInfo>();
+				d.curMapInfo.globalJumpForce = 0.01f;
 			});
 		}
 
@@ -89,7 +94,7 @@ namespace Zalritor.Example {
 			add<phpLogin>(obj("phpLogin", null, Vector3.zero));
 		}
 
-		static void arena(bool race) {
+		static void arena(bool race, float waterY = float.NaN) {
 			gameData();
 			GameObject cam = obj("Main Camera", null, new Vector3(0, 10, -20));
 			cam.tag = "MainCamera";
@@ -113,6 +118,9 @@ namespace Zalritor.Example {
 				if (!race) {
 					box("baseTrig-" + team, null, new Vector3(0, 1, z), new Vector3(20, 6, 20), true);
 					box("flag-" + team, null, new Vector3(0, 1.5f, z + (team == "blue" ? -15 : 15)), new Vector3(3, 3, 3), true).gameObject.AddComponent<Flag>();
+					GameObject ac = obj("AircraftCarrier-" + team, null, new Vector3(0, 1.2f, z * 2.5f));
+					ac.transform.rotation = Quaternion.Euler(0, team == "blue" ? 0 : 180, 0);
+					ac.AddComponent<AircraftCarrier>().team = team == "blue" ? TeamName.Blue : TeamName.Red;
 				}
 			}
 			if (race) {
@@ -163,24 +171,34 @@ namespace Zalritor.Example {
 				game.AddComponent<FlagManager>();
 			}
 			g.isPlayLevel = true;
+			if (!float.IsNaN(waterY)) g.assignWaterY = obj("Water", null, Vector3.up * waterY).transform;
 			game.AddComponent<GameAudio>();
 			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
 			game.SetActive(true);
 			add<CarCam>(cam, c => c.arrowPointer = obj("arrowPointer", cam, Vector3.zero));
 		}
 
-		static GameObject car() {
-			GameObject c = obj("Car", null, new Vector3(0, 1.2f, 0));
+		static GameObject car(bool jet) {
+			GameObject c = obj(jet ? "Jet" : "Car", null, new Vector3(0, 1.2f, 0));
 			c.SetActive(false);
 			Rigidbody rb = c.AddComponent<Rigidbody>();
-			rb.mass = 20;
+			rb.mass = 1500;
+			rb.drag = 0.1f;
 			c.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
 			GameObject body = obj("Body", c, c.transform.position);
 			body.AddComponent<MeshRenderer>();
-			c.AddComponent<mgCar>();
+			mgCar m = c.AddComponent<mgCar>();
+			if (jet) {
+				m.pentityType = PentityType.Jet;
+				m.throttleCoef = 50;
+				rb.drag = 0;
+				c.AddComponent<JetParams>();
+			}
 			Nametag tag = c.GetComponent<Nametag>();
 			tag.txt = obj("Nametag", c, c.transform.position + Vector3.up * 2).AddComponent<TextMesh>();
 			c.AddComponent<CarSound>();
+			c.AddComponent<Minion>().enabled = false;
+			obj("Gun", c, c.transform.position + Vector3.up).AddComponent<mgGun>().gameObject.SetActive(false);
 			c.AddComponent<NetCar>();
 			foreach (Vector3 p in new[] { new Vector3(-1, -0.4f, 1.4f), new Vector3(1, -0.4f, 1.4f), new Vector3(-1, -0.4f, -1.4f), new Vector3(1, -0.4f, -1.4f) }) {
 				GameObject w = obj("Wheel", c, c.transform.position + p);

@@ -5,13 +5,18 @@ namespace Zalritor {
 		[System.NonSerialized] public mgCar ownerCar;
 		[System.NonSerialized] public bool turboDesired;
 
-		// The minion's car steers and throttles as its owner does (mgCar reads ownerCar when isMinion).
+		// The minion's car gets a driver of its owner's team and follows the owner's steering, throttle and turbo.
 		public void init(mgCar owner) {
 			ownerCar = owner;
 			mgCar car = GetComponent<mgCar>();
 			car.isMinion = true;
 			car.minion = this;
 			car.init();
+			Player p = gameObject.AddComponent<Player>();
+			p.teamName = owner.player.teamName;
+			p.teamNameEnum = owner.player.teamNameEnum;
+			p.nickname = owner.player.nickname + "'s minion";
+			car.insertPlayer(p);
 			transform.position = owner.tf.position - owner.tf.forward * 8 + owner.tf.right * Random.Range(-4f, 4f);
 			transform.rotation = owner.tf.rotation;
 		}

@@ -17,6 +17,7 @@ namespace Zalritor {
 		void FixedUpdate() {
 			if (!wheelCol) return;
 			if (car && car.rb) wheelCol.motorTorque = car.engineThrottle * torqueCoef * car.rb.mass;
+			if (car && isGrounded != wheelCol.isGrounded) car.wheelsOnGround += isGrounded ? -1 : 1;
 			isGrounded = wheelCol.isGrounded;
 			Vector3 p = transform.position;
 			float reach = wheelCol.radius + wheelCol.suspensionDistance;

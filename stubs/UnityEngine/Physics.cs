@@ -164,11 +164,13 @@ namespace UnityEngine {
 				Vector3 up = tf.up, fw = tf.forward, rt = tf.right;
 				float lift = 0;
 				bool grounded = false;
+				Vector3 nrm = Vector3.zero;
 				foreach (var wc in wheels) {
 					if (!wc.enabled || wc.attachedRigidbody != rb) continue;
 					wc.isGrounded = Cast(wc.transform.position + up * wc.radius, -up, 2 * wc.radius + wc.suspensionDistance, -1, rb, out var hit);
 					if (!wc.isGrounded) continue;
 					grounded = true;
+					nrm += hit.normal;
 					lift = Mathf.Max(lift, 2 * wc.radius + wc.suspensionDistance / 2 - hit.distance);
 					float k = dt / wc.radius / rb.mass, f = Vector3.Dot(v, fw);
 					v -= fw * (Mathf.Sign(f) * Mathf.Min(Mathf.Abs(f), wc.brakeTorque * k));
@@ -180,6 +182,8 @@ namespace UnityEngine {
 					float vu = Vector3.Dot(v, up);
 					if (vu < 0) v -= up * vu;
 					if (lift > 0 && (cs & RigidbodyConstraints.FreezePositionY) == 0) tf.position += up * lift;
+					w = up * Vector3.Dot(w, up);
+					tf.rotation = Quaternion.AngleAxis(Vector3.Angle(up, nrm) * 0.1f, Vector3.Cross(up, nrm)) * tf.rotation;
 				}
 
 				if (w.sqrMagnitude > rb.maxAngularVelocity * rb.maxAngularVelocity) w = w.normalized * rb.maxAngularVelocity;
@@ -211,6 +215,7 @@ namespace UnityEngine {
 					rb.transform.position += push;
 					float vn = Vector3.Dot(rb.velocity, n);
 					if (vn < 0) rb.velocity -= n * vn;
+					rb.angularVelocity = n * Vector3.Dot(rb.angularVelocity, n);
 					if (contacts.Contains((a, b)) || contacts.Contains((b, a))) continue;
 					Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = rel });
 					Send(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -rel });
