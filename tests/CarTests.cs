@@ -52,5 +52,113 @@ namespace Zalritor.Tests {
 			run("wait 1");
 			Assert.Equal(0, car.tf.InverseTransformDirection(car.rb.velocity).x, 3);
 		}
+
+		static GameObject trig(string name, Vector3 pos) {
+			BoxCollider b = new GameObject(name).AddComponent<BoxCollider>();
+			b.transform.position = pos;
+			b.size = Vector3.one * 6;
+			b.isTrigger = true;
+			return b.gameObject;
+		}
+
+		[Fact]
+		public void turbo_pays_its_start_cost_burns_juice_forces_full_throttle_and_recharges_when_off() {
+			mgCar car = start();
+			run("hold Turbo 25");
+			Assert.True(car.turboActive);
+			Assert.Equal(1, car.throttle);
+			Assert.Equal(100 - 30 * 0.3f - 24 * 0.6f, car.turboJuice, 2);
+			Assert.True(car.curSpeed > 1);
+			run("wait 50");
+			Assert.False(car.turboActive);
+			Assert.Equal(76.6f + 5, car.turboJuice, 2);
+			car.turboJuice = 15;
+			run("hold Turbo 5");
+			Assert.False(car.turboActive);
+		}
+
+		[Fact]
+		public void speed_decal_gives_super_turbo_that_burns_twice_and_drops_below_20() {
+			mgCar car = start();
+			trig("Decal_Speed", car.tf.position);
+			run("wait 1");
+			Assert.True(car.superTurboActive);
+			Assert.Equal(91, car.turboJuice);
+			run("wait 10");
+			Assert.Equal(91 - 10 * 1.2f, car.turboJuice, 2);
+			car.turboJuice = 21;
+			run("wait 1");
+			Assert.False(car.superTurboActive);
+		}
+
+		[Fact]
+		public void bot_drives_and_its_turbo_starts_above_90_and_holds_until_it_steers() {
+			start(1);
+			mgCar bot = Game.s.otherPlayers[0].drivingCar;
+			Vector3 p = bot.tf.position;
+			run("wait 100");
+			Assert.True((bot.tf.position - p).ClampY0().magnitude > 2);
+			bot.GetComponent<BotBrain>().enabled = false;
+			bot.steer = 0;
+			bot.turboJuice = 95;
+			run("wait 1");
+			Assert.True(bot.turboActive);
+			bot.turboJuice = 50;
+			run("wait 1");
+			Assert.True(bot.turboActive);
+			bot.steer = 0.5f;
+			run("wait 1");
+			Assert.False(bot.turboActive);
+			bot.steer = 0;
+			run("wait 1");
+			Assert.False(bot.turboActive);
+		}
+
+		[Fact]
+		public void jumps_from_the_ground_burns_juice_on_held_frames_and_rolls_330_degrees_then_eases_back() {
+			mgCar car = start();
+			run("hold Mouse1 1");
+			Assert.Equal(6, car.rb.velocity.y, 3);
+			Assert.False(car.isStuntRolling);
+			run("wait 60", "hold Jump 15");
+			Assert.Equal(100 - 11 + 0.4f, car.turboJuice, 2);
+			run("wait 150");
+			Assert.Equal(4, car.wheelsOnGround);
+			Vector3 fwd = car.tf.forward;
+			run("hold Horizontal-,Mouse1 1");
+			Assert.True(car.isStuntRolling);
+			Assert.Equal(fwd, car.rollForwardDir);
+			run("wait 20");
+			Assert.InRange(car.tf.eulerAngles.z, 100, 200);
+			run("wait 30");
+			Assert.True(car.reachedRollTorqueGoal);
+			run("wait 100");
+			Assert.False(car.isStuntRolling);
+			Assert.True(Vector3.Dot(car.tf.up, Vector3.up) > 0.99f);
+			Assert.True(Vector3.Dot(car.tf.forward, fwd) > 0.99f);
+		}
+
+		[Fact]
+		public void floats_on_the_lake_splashes_jumps_at_70_percent_and_drowns() {
+			mgCar car = start(0, "Lake");
+			Assert.True(car.isFloating && car.wheelsOnGround == 0 && car.health < 100);
+			bool entered = false, exited = false;
+			car.OnCarEnteredWater.AddListener(() => entered = true);
+			car.OnCarExitedWater.AddListener(() => exited = true);
+			car.tf.position = car.tf.position.newY(2.3f);
+			car.rb.velocity = Vector3.down * 10;
+			run("wait 1");
+			Assert.True(exited && !car.isFloating);
+			run("wait 2");
+			Assert.True(entered && car.carSound.sfxSrc.isPlaying);
+			car.tf.position = car.tf.position.newY(1.75f);
+			car.rb.velocity = Vector3.zero;
+			run("hold Jump 1");
+			Assert.InRange(car.rb.velocity.y, 3.8f, 4.4f);
+			car.health = 1;
+			run("wait 1");
+			Assert.False(car.isAlive);
+			Assert.EndsWith(" Drowned!", Game.s.lastInformMsg);
+		}
 	}
 }
