@@ -199,6 +199,9 @@ namespace Zalritor.Example {
 			c.AddComponent<CarSound>();
 			c.AddComponent<Minion>().enabled = false;
 			obj("Gun", c, c.transform.position + Vector3.up).AddComponent<mgGun>().gameObject.SetActive(false);
+			GameObject ex = obj("Exploder", c, c.transform.position);
+			ex.AddComponent<Exploder.ExploderObject>();
+			obj("Wreck", ex, ex.transform.position).AddComponent<Rigidbody>().gameObject.SetActive(false);
 			c.AddComponent<NetCar>();
 			foreach (Vector3 p in new[] { new Vector3(-1, -0.4f, 1.4f), new Vector3(1, -0.4f, 1.4f), new Vector3(-1, -0.4f, -1.4f), new Vector3(1, -0.4f, -1.4f) }) {
 				GameObject w = obj("Wheel", c, c.transform.position + p);

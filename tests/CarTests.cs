@@ -160,5 +160,72 @@ namespace Zalritor.Tests {
 			Assert.False(car.isAlive);
 			Assert.EndsWith(" Drowned!", Game.s.lastInformMsg);
 		}
+
+		static GameObject wall(Vector3 pos, string layer = "Default") {
+			BoxCollider b = new GameObject("Wall").AddComponent<BoxCollider>();
+			b.transform.position = pos;
+			b.size = new Vector3(10, 4, 1);
+			b.gameObject.layer = LayerMask.NameToLayer(layer);
+			return b.gameObject;
+		}
+
+		[Fact]
+		public void collisions_hurt_by_speed_less_from_the_ground_none_from_cars_but_their_damage_zones() {
+			mgCar car = start(1);
+			Vector3 p = car.tf.position;
+			wall(p + Vector3.forward * 2.6f);
+			car.rb.velocity = Vector3.forward * 18;
+			run("wait 1");
+			Assert.InRange(100 - car.health, 0.19f, 0.2f);
+			car.health = 100;
+			wall(p + Vector3.back * 2.6f, "Ground");
+			car.rb.velocity = Vector3.back * 18;
+			run("wait 1");
+			Assert.InRange(100 - car.health, 0.019f, 0.02f);
+			mgCar bot = Game.s.otherPlayers[0].drivingCar;
+			bot.tf.position = car.tf.position + Vector3.left * 2.7f;
+			GameObject zone = new GameObject("spikes");
+			zone.transform.SetParent(bot.tf);
+			zone.transform.position = bot.tf.position;
+			zone.AddComponent<BoxCollider>().size = new Vector3(3, 2, 5);
+			zone.AddComponent<CarDmgZone>();
+			car.health = 100;
+			car.rb.velocity = Vector3.left * 18;
+			run("wait 1");
+			Assert.Equal(90, car.health, 3);
+			trig("Collider_Road_Bot", car.tf.position);
+			run("wait 1");
+			Assert.False(car.isAlive);
+			Assert.EndsWith(" Destroyed Themself!", Game.s.lastInformMsg);
+		}
+
+		[Fact]
+		public void explosion_throws_effects_shrapnel_and_wreck_and_ejects_the_killed_driver() {
+			mgCar car = start();
+			GameObject fx = new GameObject("Blast"), shrapnel = new GameObject("Shrapnel");
+			fx.AddComponent<Explosion>();
+			shrapnel.AddComponent<Rigidbody>();
+			EngineLoop.MakePrefab(fx);
+			EngineLoop.MakePrefab(shrapnel);
+			car.fx_explode = fx;
+			car.blastObjs = new[] { shrapnel };
+			Player pl = car.player;
+			GameObject so = new GameObject("Soldier");
+			so.AddComponent<Rigidbody>();
+			so.AddComponent<SoldierDriver>();
+			pl.soldier = so.AddComponent<Soldier>();
+			pl.soldier.init();
+			pl.soldier.insertPlayer(pl);
+			car.insertPlayer(pl);
+			Transform wreck = car.tf.Find("Exploder").GetChild(0);
+			car.rb.velocity = Vector3.forward * 5;
+			car.addHealth(-100);
+			Assert.Single(Object.FindObjectsOfType<Explosion>());
+			Assert.NotNull(GameObject.Find("Shrapnel(Clone)"));
+			Assert.True(wreck.gameObject.activeSelf && wreck.parent == null);
+			Assert.Equal(0, pl.soldier.health);
+			Assert.Equal(pl.soldier, pl.curEntity);
+			Assert.True(!car.hasPlayer && car.isPickUp && car.engineThrottle == 0);
+		}
 	}
 }
