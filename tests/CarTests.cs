@@ -227,5 +227,75 @@ namespace Zalritor.Tests {
 			Assert.Equal(pl.soldier, pl.curEntity);
 			Assert.True(!car.hasPlayer && car.isPickUp && car.engineThrottle == 0);
 		}
+
+		class Bomb : MonoBehaviour {
+			public bool hit;
+			void explode() { hit = true; }
+		}
+
+		static Player victim(Vector3 pos) {
+			GameObject v = new GameObject("Victim");
+			v.transform.position = pos;
+			v.AddComponent<BoxCollider>();
+			v.AddComponent<Rigidbody>().mass = 80;
+			Player p = v.AddComponent<Player>();
+			p.nickname = "Vic";
+			p.curEntity = v.AddComponent<PlayerEntity>();
+			v.AddComponent<Victim>();
+			return p;
+		}
+
+		[Fact]
+		public void passengers_board_with_their_mass_up_to_capacity_jump_out_and_escape() {
+			mgCar car = start(1);
+			Vector3 up = car.tf.position + Vector3.up * 4;
+			car.passengerHoldZone = trig("hold", up).transform;
+			car.passengerHoldZone.SetParent(car.tf);
+			car.pasZoneExplodeOnEntry = trig("bombZone", up + Vector3.up * 6);
+			Bomb bomb = car.pasZoneExplodeOnEntry.AddComponent<Bomb>();
+			Player a = victim(up), b = victim(up);
+			run("wait 1");
+			Assert.Equal(new[] { a }, car.passengers);
+			Assert.Equal(1580, car.rb.mass);
+			Assert.True(bomb.hit && a.GetComponent<Victim>().inCar && !b.GetComponent<Victim>().inCar);
+			Assert.True(car.removePassenger(a));
+			Assert.False(car.removePassenger(a));
+			Assert.Equal(1500, car.rb.mass);
+			car.maxPassengers = 2;
+			Assert.True(car.addPassenger(a) && car.addPassenger(b));
+			car.allPassengersJumpOut();
+			Assert.Empty(car.passengers);
+			Assert.Null(a.transform.parent);
+			car.addPassenger(a);
+			trig("VictimEscapeZone", car.tf.position);
+			run("wait 1");
+			Assert.Empty(car.passengers);
+			Assert.True(a.GetComponent<Victim>().isRescued);
+			Assert.Equal("Vic Rescued!", Game.s.lastInformMsg);
+			mgCar bot = Game.s.otherPlayers[0].drivingCar;
+			bot.isPickUp = true;
+			bot.addPassenger(b);
+			run("wait 1");
+			Assert.Equal(bot.tf.position.y + 300, bot.botBrain.botTargetPos.y, 0);
+		}
+
+		[Fact]
+		public void minions_spawn_behind_and_drive_as_their_owner_and_a_soccar_round_faces_the_middle() {
+			mgCar car = start();
+			car.numMinions = 2;
+			car.insertPlayer(car.player);
+			run("wait 1");
+			mgCar[] minions = System.Array.FindAll(Object.FindObjectsOfType<mgCar>(), m => m.isMinion);
+			Assert.Equal(2, minions.Length);
+			Vector3 p = minions[0].tf.position;
+			Assert.True(car.tf.InverseTransformPoint(p).z < -7);
+			run("hold Vertical+,Turbo 60");
+			Assert.True(minions[0].turboActive);
+			Assert.True(minions[0].tf.InverseTransformPoint(p).z < -1);
+			car.turboJuice = 0;
+			car.beginNextSoccarRound();
+			Assert.Equal(100, car.turboJuice);
+			Assert.True(Vector3.Angle(car.tf.forward, -car.tf.position.ClampY0()) < 1);
+		}
 	}
 }
