@@ -22,9 +22,10 @@ namespace Zalritor {
 			Vector3 p = transform.position;
 			float reach = wheelCol.radius + wheelCol.suspensionDistance;
 			RaycastHit hit;
-			onGround = isGrounded || (Physics.Raycast(new Ray(p, -transform.up), out hit, reach + groundDist, -1) && hit.transform.root != transform.root);
+			bool below = Physics.Raycast(new Ray(p, -transform.up), out hit, reach + groundDist, -1) && hit.transform.root != transform.root;
+			onGround = isGrounded || below;
 			Terrain ter = Terrain.activeTerrain;
-			touchingTerrain = isGrounded && ter && p.y - reach <= ter.SampleHeight(p) + ter.transform.position.y + 0.1f;
+			touchingTerrain = isGrounded && (ter ? p.y - reach <= ter.SampleHeight(p) + ter.transform.position.y + 0.1f : below && hit.transform.gameObject.layer == LayerMask.NameToLayer("Ground"));
 		}
 	}
 }

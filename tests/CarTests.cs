@@ -29,7 +29,7 @@ namespace Zalritor.Tests {
 			run("hold Vertical+ 50");
 			Assert.Equal(4, car.wheelsOnGround);
 			Assert.True(car.tf.InverseTransformPoint(p).z < -1);
-			Assert.InRange(car.engineThrottle, 45, 64.7f);
+			Assert.Equal(2 * 0.97f / 0.03f * (1 - Mathf.Pow(0.97f, 49)), car.engineThrottle, 3);
 			run("hold Vertical+,Q 25");
 			Assert.True(car.rb.angularVelocity.y < 0);
 			run("hold Horizontal+ 50");
@@ -122,7 +122,12 @@ namespace Zalritor.Tests {
 			Assert.False(car.isStuntRolling);
 			run("wait 60", "hold Jump 15");
 			Assert.Equal(100 - 11 + 0.4f, car.turboJuice, 2);
-			run("wait 150");
+			while (car.wheelsOnGround == 0) run("wait 1");
+			run("hold Jump 1");
+			Assert.True(car.rb.velocity.y < 1);
+			run("wait 12", "hold Jump 1");
+			Assert.Equal(6, car.rb.velocity.y, 1);
+			run("wait 100");
 			Assert.Equal(4, car.wheelsOnGround);
 			Vector3 fwd = car.tf.forward;
 			run("hold Horizontal-,Mouse1 1");
@@ -296,6 +301,26 @@ namespace Zalritor.Tests {
 			car.beginNextSoccarRound();
 			Assert.Equal(100, car.turboJuice);
 			Assert.True(Vector3.Angle(car.tf.forward, -car.tf.position.ClampY0()) < 1);
+		}
+
+		[Fact]
+		public void jet_sets_its_throttle_level_climbs_and_banks_by_mouse_and_respawns_on_its_carrier_runway() {
+			mgCar jet = start(0, "Arena", 1);
+			run("hold Vertical- 50");
+			Assert.Equal(0.5f, jet.throttle, 2);
+			run("mouse 1400 1000", "hold Vertical+ 100");
+			Assert.Equal(1, jet.throttle);
+			Assert.True(jet.tf.position.y > 3 && jet.bank < 0);
+			Assert.InRange(jet.tf.eulerAngles.y, 5, 90);
+			jet.tf.position = jet.tf.position.newY(5500);
+			run("wait 1");
+			Assert.True(jet.rb.velocity.y < -2);
+			jet.tf.position = new Vector3(1000, 50, 0);
+			run("wait 1");
+			Assert.False(jet.isAlive);
+			run("wait 160");
+			Assert.True(jet.jetParams.isOnRunway && jet.turboActive);
+			Assert.True(Vector3.Distance(jet.tf.position, jet.jetParams.aircraftCarrier.transform.position) < 20);
 		}
 	}
 }
