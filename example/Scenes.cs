@@ -19,6 +19,7 @@ namespace Zalritor.Example {
 			SceneManager.Register("Arena", () => arena(false));
 			SceneManager.Register("Race", () => arena(true));
 			SceneManager.Register("Lake", () => arena(false, 2));
+			SceneManager.Register("Rescue", () => arena(false, float.NaN, true));
 			carPrefab = car(false);
 			jetPrefab = car(true);
 			dmgTxtPrefab = obj("dmgTxt", null, Vector3.zero);
@@ -94,7 +95,7 @@ namespace Zalritor.Example {
 			add<phpLogin>(obj("phpLogin", null, Vector3.zero));
 		}
 
-		static void arena(bool race, float waterY = float.NaN) {
+		static void arena(bool race, float waterY = float.NaN, bool rescue = false) {
 			gameData();
 			GameObject cam = obj("Main Camera", null, new Vector3(0, 10, -20));
 			cam.tag = "MainCamera";
@@ -176,6 +177,14 @@ namespace Zalritor.Example {
 			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
 			game.SetActive(true);
 			add<CarCam>(cam, c => c.arrowPointer = obj("arrowPointer", cam, Vector3.zero));
+			if (!rescue) return;
+			GameObject v = box("Victim", null, new Vector3(-60, 0.5f, 70), Vector3.one, false).gameObject;
+			v.AddComponent<Rigidbody>().mass = 80;
+			Player vp = v.AddComponent<Player>();
+			vp.nickname = "Victim";
+			vp.curEntity = v.AddComponent<PlayerEntity>();
+			v.AddComponent<Victim>();
+			box("VictimEscapeZone", null, new Vector3(-60, 1, 76), new Vector3(10, 6, 6), true);
 		}
 
 		static GameObject car(bool jet) {
@@ -188,6 +197,7 @@ namespace Zalritor.Example {
 			GameObject body = obj("Body", c, c.transform.position);
 			body.AddComponent<MeshRenderer>();
 			mgCar m = c.AddComponent<mgCar>();
+			m.passengerHoldZone = box("PassengerHoldZone", c, c.transform.position + Vector3.up * 2, new Vector3(3, 6, 5), true).transform;
 			if (jet) {
 				m.pentityType = PentityType.Jet;
 				m.throttleCoef = 50;
