@@ -183,7 +183,7 @@ namespace UnityEngine {
 					if (vu < 0) v -= up * vu;
 					if (lift > 0 && (cs & RigidbodyConstraints.FreezePositionY) == 0) tf.position += up * lift;
 					w = up * Vector3.Dot(w, up);
-					tf.rotation = Quaternion.AngleAxis(Vector3.Angle(up, nrm) * 0.1f, Vector3.Cross(up, nrm)) * tf.rotation;
+					if ((cs & RigidbodyConstraints.FreezeRotation) == 0) tf.rotation = Quaternion.AngleAxis(Vector3.Angle(up, nrm) * 0.1f, Vector3.Cross(up, nrm)) * tf.rotation;
 				}
 
 				if (w.sqrMagnitude > rb.maxAngularVelocity * rb.maxAngularVelocity) w = w.normalized * rb.maxAngularVelocity;
