@@ -10,7 +10,7 @@ namespace Zalritor.Example {
 	public static class Scenes {
 		public static PhpGameServer server;
 		public static string host;
-		static GameObject carPrefab, dmgTxtPrefab, orbPrefab;
+		static GameObject carPrefab, jetPrefab, dmgTxtPrefab, orbPrefab;
 
 		public static void init() {
 			if (server != null) return;
@@ -19,14 +19,18 @@ namespace Zalritor.Example {
 			SceneManager.Register("Lobby", lobby);
 			SceneManager.Register("Arena", () => arena(false));
 			SceneManager.Register("Race", () => arena(true));
+			SceneManager.Register("Lake", () => arena(false, 2));
+			SceneManager.Register("Rescue", () => arena(false, float.NaN, true));
 			orbPrefab = box("Orb", null, Vector3.zero, Vector3.one * 2, true).gameObject;
 			orbPrefab.AddComponent<Orb>();
 			EngineLoop.MakePrefab(orbPrefab);
-			carPrefab = car();
+			carPrefab = car(false);
+			jetPrefab = car(true);
 			dmgTxtPrefab = obj("dmgTxt", null, Vector3.zero);
 			dmgTxtPrefab.AddComponent<TextMesh>();
 			dmgTxtPrefab.AddComponent<MeshRenderer>();
 			EngineLoop.MakePrefab(carPrefab);
+			EngineLoop.MakePrefab(jetPrefab);
 			EngineLoop.MakePrefab(dmgTxtPrefab);
 		}
 
@@ -61,8 +65,10 @@ namespace Zalritor.Example {
 			add<GameData>(obj("GameData", null, Vector3.zero), d => {
 				d.settings = ScriptableObject.CreateInstance<GameSettings>();
 				d.settings.host = host;
-				d.settings.carPrefabs = new GameObject[] { carPrefab };
+				d.settings.carPrefabs = new GameObject[] { carPrefab, jetPrefab };
 				d.settings.dmgTxtPrefab = dmgTxtPrefab;
+				d.curMapInfo = ScriptableObject.CreateInstance<MapInfo>();
+				d.curMapInfo.globalJumpForce = 0.01f;
 			});
 		}
 
@@ -94,7 +100,7 @@ namespace Zalritor.Example {
 			add<phpLogin>(obj("phpLogin", null, Vector3.zero));
 		}
 
-		static void arena(bool race) {
+		static void arena(bool race, float waterY = float.NaN, bool rescue = false) {
 			gameData();
 			GameObject cam = obj("Main Camera", null, new Vector3(0, 10, -20));
 			cam.tag = "MainCamera";
@@ -123,6 +129,9 @@ namespace Zalritor.Example {
 					ff.layer = LayerMask.NameToLayer("ForceField-off");
 					ff.AddComponent<MeshRenderer>();
 					ff.AddComponent<ForceField>();
+					GameObject ac = obj("AircraftCarrier-" + team, null, new Vector3(0, 1.2f, z * 2.5f));
+					ac.transform.rotation = Quaternion.Euler(0, team == "blue" ? 0 : 180, 0);
+					ac.AddComponent<AircraftCarrier>().team = team == "blue" ? TeamName.Blue : TeamName.Red;
 				}
 			}
 			if (race) {
@@ -177,17 +186,27 @@ namespace Zalritor.Example {
 			}
 			g.isPlayLevel = true;
 			g.snd_music = new AudioClip();
+			if (!float.IsNaN(waterY)) g.assignWaterY = obj("Water", null, Vector3.up * waterY).transform;
 			game.AddComponent<GameAudio>();
 			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
 			game.SetActive(true);
 			add<CarCam>(cam, c => c.arrowPointer = obj("arrowPointer", cam, Vector3.zero));
+			if (!rescue) return;
+			GameObject v = box("Victim", null, new Vector3(-60, 0.5f, 70), Vector3.one, false).gameObject;
+			v.AddComponent<Rigidbody>().mass = 80;
+			Player vp = v.AddComponent<Player>();
+			vp.nickname = "Victim";
+			vp.curEntity = v.AddComponent<PlayerEntity>();
+			v.AddComponent<Victim>();
+			box("VictimEscapeZone", null, new Vector3(-60, 1, 76), new Vector3(10, 6, 6), true);
 		}
 
-		static GameObject car() {
-			GameObject c = obj("Car", null, new Vector3(0, 1.2f, 0));
+		static GameObject car(bool jet) {
+			GameObject c = obj(jet ? "Jet" : "Car", null, new Vector3(0, 1.2f, 0));
 			c.SetActive(false);
 			Rigidbody rb = c.AddComponent<Rigidbody>();
-			rb.mass = 20;
+			rb.mass = 1500;
+			rb.drag = 0.1f;
 			rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
 			c.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
 			GameObject body = obj("Body", c, c.transform.position);
@@ -202,9 +221,20 @@ namespace Zalritor.Example {
 			mc.deathOrbPrefab = orbPrefab;
 			foreach (var f in new (string, object)[] { ("colorRenderers", new[] { paint, trim }), ("blueMat", new Material { name = "TeamBlue" }), ("redMat", new Material { name = "TeamRed" }) })
 				typeof(PlayerEntity).GetField(f.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mc, f.Item2);
+			mc.passengerHoldZone = box("PassengerHoldZone", c, c.transform.position + Vector3.up * 2, new Vector3(3, 6, 5), true).transform;
+			if (jet) {
+				mc.pentityType = PentityType.Jet;
+				mc.throttleCoef = 50;
+				rb.drag = 0;
+				c.AddComponent<JetParams>();
+			}
 			Nametag tag = c.GetComponent<Nametag>();
 			tag.txt = obj("Nametag", c, c.transform.position + Vector3.up * 2).AddComponent<TextMesh>();
 			c.AddComponent<CarSound>();
+			c.AddComponent<Minion>().enabled = false;
+			GameObject ex = obj("Exploder", c, c.transform.position);
+			ex.AddComponent<Exploder.ExploderObject>();
+			obj("Wreck", ex, ex.transform.position).AddComponent<Rigidbody>().gameObject.SetActive(false);
 			c.AddComponent<NetCar>();
 			foreach (Vector3 p in new[] { new Vector3(-1, -0.4f, 1.4f), new Vector3(1, -0.4f, 1.4f), new Vector3(-1, -0.4f, -1.4f), new Vector3(1, -0.4f, -1.4f) }) {
 				GameObject w = obj("Wheel", c, c.transform.position + p);

@@ -17,13 +17,15 @@ namespace Zalritor {
 		void FixedUpdate() {
 			if (!wheelCol) return;
 			if (car && car.rb) wheelCol.motorTorque = car.engineThrottle * torqueCoef * car.rb.mass;
+			if (car && isGrounded != wheelCol.isGrounded) car.wheelsOnGround += isGrounded ? -1 : 1;
 			isGrounded = wheelCol.isGrounded;
 			Vector3 p = transform.position;
 			float reach = wheelCol.radius + wheelCol.suspensionDistance;
 			RaycastHit hit;
-			onGround = isGrounded || (Physics.Raycast(new Ray(p, -transform.up), out hit, reach + groundDist, -1) && hit.transform.root != transform.root);
+			bool below = Physics.Raycast(new Ray(p, -transform.up), out hit, reach + groundDist, -1) && hit.transform.root != transform.root;
+			onGround = isGrounded || below;
 			Terrain ter = Terrain.activeTerrain;
-			touchingTerrain = isGrounded && ter && p.y - reach <= ter.SampleHeight(p) + ter.transform.position.y + 0.1f;
+			touchingTerrain = isGrounded && (ter ? p.y - reach <= ter.SampleHeight(p) + ter.transform.position.y + 0.1f : below && hit.transform.gameObject.layer == LayerMask.NameToLayer("Ground"));
 		}
 	}
 }
