@@ -167,7 +167,7 @@ namespace Zalritor.Tests {
 		public void bullet_force_pushes_unless_ignored() {
 			World.battle();
 			mgProjectile proj = new GameObject("bullet").AddComponent<mgProjectile>();
-			proj.impactForce = 100;
+			proj.impactForce = 5 * bot(0).rb.mass;
 			float[] vy = new float[2];
 			for (int i = 0; i < 2; i++) {
 				mgCar b = bot(i);
