@@ -207,6 +207,7 @@ namespace Zalritor.Example {
 			Rigidbody rb = c.AddComponent<Rigidbody>();
 			rb.mass = 1500;
 			rb.drag = 0.1f;
+			rb.inertiaTensor = new Vector3(1500, 25, 1500);
 			rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
 			c.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
 			GameObject body = obj("Body", c, c.transform.position);

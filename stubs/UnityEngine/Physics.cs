@@ -64,6 +64,8 @@ namespace UnityEngine {
 		public RigidbodyConstraints constraints;
 		public CollisionDetectionMode collisionDetectionMode;
 		internal Vector3 dv, dw;
+		Vector3? inertia;
+		public Vector3 inertiaTensor { get => inertia ?? Vector3.one * mass; set => inertia = value; }
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 
 		float Per(ForceMode m) => m == ForceMode.Force ? Time.fixedDeltaTime / mass : m == ForceMode.Acceleration ? Time.fixedDeltaTime : m == ForceMode.Impulse ? 1 / mass : 1;
@@ -73,7 +75,11 @@ namespace UnityEngine {
 			AddForce(force, mode);
 			AddTorque(Vector3.Cross(position - transform.position, force), mode);
 		}
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => dw += torque * Per(mode);
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) {
+			Vector3 t = transform.InverseTransformDirection(torque), i = inertiaTensor;
+			if (mode == ForceMode.Force || mode == ForceMode.Impulse) t = new Vector3(t.x / i.x, t.y / i.y, t.z / i.z) * mass;
+			dw += transform.TransformDirection(t) * Per(mode);
+		}
 		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
 		public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeTorque(new Vector3(x, y, z), mode);
 	}
