@@ -188,17 +188,17 @@ namespace Zalritor.Example {
 			g.snd_music = new AudioClip();
 			if (!float.IsNaN(waterY)) g.assignWaterY = obj("Water", null, Vector3.up * waterY).transform;
 			game.AddComponent<GameAudio>();
-			add<BotManager>(game, b => b.numBots = race ? 1 : 2);
+			add<BotManager>(game, b => b.numBots = race ? 1 : rescue ? 0 : 2);
 			game.SetActive(true);
 			add<CarCam>(cam, c => c.arrowPointer = obj("arrowPointer", cam, Vector3.zero));
 			if (!rescue) return;
-			GameObject v = box("Victim", null, new Vector3(-60, 0.5f, 70), Vector3.one, false).gameObject;
+			GameObject v = box("Victim", null, new Vector3(-100, 0.5f, -50), Vector3.one, false).gameObject;
 			v.AddComponent<Rigidbody>().mass = 80;
 			Player vp = v.AddComponent<Player>();
 			vp.nickname = "Victim";
 			vp.curEntity = v.AddComponent<PlayerEntity>();
 			v.AddComponent<Victim>();
-			box("VictimEscapeZone", null, new Vector3(-60, 1, 76), new Vector3(10, 6, 6), true);
+			box("VictimEscapeZone", null, new Vector3(-100, 1, -44), new Vector3(10, 6, 6), true);
 		}
 
 		static GameObject car(bool jet) {
