@@ -8,16 +8,11 @@ namespace Zalritor {
 		public bool autoTurboOnRunway = true;
 		public Vector2 bankingClamp = new Vector2(45, 30), mouseSensitivity = new Vector2(0.1f, 0.1f);
 		public AircraftCarrier aircraftCarrier;
-		public Renderer[] teamRenderers;
 		[System.NonSerialized] public bool isOnRunway;
 		[System.NonSerialized] public float timeSinceRunway;
 		[System.NonSerialized] public Quaternion exitRunwayRot = Quaternion.identity;
 
 		public void assignTeam(TeamName team) {
-			Color c = team == TeamName.Blue ? GameData.s.settings.colorTeamBlue : GameData.s.settings.colorTeamRed;
-			if (teamRenderers != null)
-				foreach (Renderer r in teamRenderers)
-					if (r && r.material) r.material.color = c;
 			if (!aircraftCarrier)
 				foreach (AircraftCarrier ac in FindObjectsOfType<AircraftCarrier>())
 					if (ac.team == team) aircraftCarrier = ac;

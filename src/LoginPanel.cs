@@ -8,14 +8,12 @@ namespace Zalritor {
 		public InputField inputLogin, inputPass, inputNickname;
 		public Text txtInfo;
 		public GameObject lockFormsObj, nicknameRow;
-		[System.NonSerialized] public LoginPanelMode mode;
 
 		void Awake() {
 			s = this;
 		}
 
 		public void SetMode(LoginPanelMode m) {
-			mode = m;
 			phpLogin.s.guiMode = m == LoginPanelMode.NewAccount ? "newAccount" : "login";
 			if (nicknameRow) nicknameRow.SetActive(m == LoginPanelMode.NewAccount);
 		}

@@ -7,7 +7,6 @@ namespace Zalritor {
 		public GameObject healthPanelObj;
 		public RectTransform healthRect;
 		public Text txtDmg;
-		[System.NonSerialized] public float lastDmg;
 
 		void Start() {
 			if (pe) pe.statusTag = this;
@@ -15,7 +14,6 @@ namespace Zalritor {
 
 		public void showDmg(float delta) {
 			if (delta >= 0) return;
-			lastDmg = delta;
 			if (txtDmg) txtDmg.text = "" + Mathf.RoundToInt(delta);
 		}
 	}

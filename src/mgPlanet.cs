@@ -6,7 +6,6 @@ namespace Zalritor {
 		public float playerFrict = 1f, radius = 100f;
 		[System.NonSerialized] public float waterRadius;
 		[System.NonSerialized] public Transform tf;
-		[System.NonSerialized] public Rigidbody playerRB;
 		readonly List<Rigidbody> rbs = new List<Rigidbody>();
 
 		void Awake() {
@@ -20,7 +19,6 @@ namespace Zalritor {
 		}
 
 		public void assignPlayerRB(Rigidbody rb) {
-			playerRB = rb;
 			addRigidbody(rb);
 		}
 
