@@ -2,45 +2,40 @@ using UnityEngine;
 
 namespace Zalritor {
 	public class CarSound : MonoBehaviour {
-		public AudioClip sndExplode, sndJump, sndSplash, sndTurbo;
-		public AudioSource sfxSrc, jumpSrc, turboSrc;
-		[System.NonSerialized] public bool isTurboPlaying, isJumpPlaying;
+		public AudioSource sfxSrc;
+		AudioSource jumpSrc, turboSrc;
 
-		AudioSource src(ref AudioSource a, AudioClip clip, bool loop) {
+		AudioSource src(ref AudioSource a) {
 			if (!a) a = gameObject.AddComponent<AudioSource>();
-			a.clip = clip;
-			a.loop = loop;
 			return a;
 		}
 
 		public void explode() {
 			stopTurbo();
 			stopJump();
-			src(ref sfxSrc, sndExplode, false).Play();
+			src(ref sfxSrc).Play();
 		}
 
 		public void splash() {
-			src(ref sfxSrc, sndSplash, false).Play();
+			src(ref sfxSrc).Play();
 		}
 
 		public void jump() {
-			src(ref jumpSrc, sndJump, false).Play();
-			isJumpPlaying = true;
+			src(ref jumpSrc).Play();
 		}
 
 		public void stopJump() {
-			if (isJumpPlaying) jumpSrc.Stop();
-			isJumpPlaying = false;
+			if (jumpSrc) jumpSrc.Stop();
 		}
 
 		public void startTurbo() {
-			if (!isTurboPlaying) src(ref turboSrc, sndTurbo, true).Play();
-			isTurboPlaying = true;
+			if (turboSrc && turboSrc.isPlaying) return;
+			src(ref turboSrc).loop = true;
+			turboSrc.Play();
 		}
 
 		public void stopTurbo() {
-			if (isTurboPlaying) turboSrc.Stop();
-			isTurboPlaying = false;
+			if (turboSrc) turboSrc.Stop();
 		}
 	}
 }
