@@ -4,13 +4,11 @@ namespace Zalritor {
 	public class Flag : MonoBehaviour {
 		public PlayerEntity ownerPentity;
 		Transform homeParent;
-		Vector3 homePos;
-		Quaternion homeRot;
+		PosRot home;
 
 		void Awake() {
 			homeParent = transform.parent;
-			homePos = transform.position;
-			homeRot = transform.rotation;
+			home = new PosRot(transform.position, transform.rotation);
 		}
 
 		public void attachTo(PlayerEntity pe, string reason) {
@@ -28,8 +26,7 @@ namespace Zalritor {
 			if (ownerPentity && ownerPentity.flagAttached == this) ownerPentity.flagAttached = null;
 			ownerPentity = null;
 			transform.parent = homeParent;
-			transform.position = homePos;
-			transform.rotation = homeRot;
+			transform.match(home);
 		}
 	}
 }

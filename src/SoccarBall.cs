@@ -3,20 +3,17 @@ using UnityEngine;
 namespace Zalritor {
 	public class SoccarBall : MonoBehaviour {
 		public static SoccarBall s;
-		Vector3 startPos;
-		Quaternion startRot;
+		PosRot start;
 		Rigidbody rb;
 
 		void Awake() {
 			s = this;
-			startPos = transform.position;
-			startRot = transform.rotation;
+			start = new PosRot(transform.position, transform.rotation);
 			rb = GetComponent<Rigidbody>();
 		}
 
 		public void resetGoalRound() {
-			transform.position = startPos;
-			transform.rotation = startRot;
+			transform.match(start);
 			if (rb) {
 				rb.velocity = Vector3.zero;
 				rb.angularVelocity = Vector3.zero;

@@ -6,14 +6,12 @@ namespace Zalritor {
 		[System.NonSerialized] public float sqrDistToHomeTarget;
 		[System.NonSerialized] public bool inCar, isRescued;
 		[System.NonSerialized] public mgCar car;
-		Vector3 startPos;
-		Quaternion startRot;
+		PosRot start;
 		Player player;
 		Rigidbody rb;
 
 		void Awake() {
-			startPos = transform.position;
-			startRot = transform.rotation;
+			start = new PosRot(transform.position, transform.rotation);
 			player = GetComponent<Player>();
 			rb = GetComponent<Rigidbody>();
 		}
@@ -54,8 +52,7 @@ namespace Zalritor {
 			if (inCar && car) car.removePassenger(player);
 			jumpOutOfHoldZone(false);
 			isRescued = false;
-			transform.position = startPos;
-			transform.rotation = startRot;
+			transform.match(start);
 			if (rb) rb.velocity = Vector3.zero;
 		}
 	}
