@@ -3,10 +3,8 @@ using UnityEngine;
 namespace Zalritor {
 	public class mgGun : MonoBehaviour {
 		[System.NonSerialized] public bool isEnabled, isPanning;
-		[System.NonSerialized] public PlayerEntity owner;
 
 		public void init() {
-			owner = GetComponentInParent<PlayerEntity>();
 			isEnabled = true;
 			reset();
 		}
