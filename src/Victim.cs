@@ -4,11 +4,13 @@ namespace Zalritor {
 	// A rescue passenger: rides in a car's passengerHoldZone until the car reaches the VictimEscapeZone.
 	public class Victim : MonoBehaviour, IPassenger {
 		[System.NonSerialized] public float sqrDistToHomeTarget;
-		[System.NonSerialized] public bool inCar, isRescued;
-		[System.NonSerialized] public mgCar car;
+		[System.NonSerialized] public bool isRescued;
+		mgCar car;
 		PosRot start;
 		Player player;
 		Rigidbody rb;
+
+		public bool inCar { get { return car; } }
 
 		void Awake() {
 			start = new PosRot(transform.position, transform.rotation);
@@ -20,7 +22,6 @@ namespace Zalritor {
 			mgCar c = col.GetComponentInParent<mgCar>();
 			if (inCar || isRescued || !player || !c || col.transform != c.passengerHoldZone || !c.addPassenger(player)) return;
 			car = c;
-			inCar = true;
 			if (rb) rb.isKinematic = true;
 			transform.parent = c.passengerHoldZone;
 			transform.localPosition = Vector3.zero;
@@ -40,7 +41,6 @@ namespace Zalritor {
 				if (rb) rb.velocity = car.rb.velocity + Vector3.up * 5;
 			}
 			if (rb) rb.isKinematic = false;
-			inCar = false;
 			car = null;
 			if (rescued) {
 				isRescued = true;
@@ -49,7 +49,7 @@ namespace Zalritor {
 		}
 
 		public void resetPos() {
-			if (inCar && car) car.removePassenger(player);
+			if (car) car.removePassenger(player);
 			jumpOutOfHoldZone(false);
 			isRescued = false;
 			transform.match(start);
