@@ -25,10 +25,6 @@ namespace Zalritor {
 			return true;
 		}
 
-		public void flagWon(PlayerEntity pe) {
-			if (pe.player.teamNameEnum == TeamName.Blue) Game.s.teamBlueFlags++;
-			else Game.s.teamRedFlags++;
-			Game.s.flagCaptured(pe);
-		}
+		public void flagWon(PlayerEntity pe) { GameManager.s.flagWon(pe); }
 	}
 }

@@ -106,10 +106,14 @@ namespace Zalritor {
 
 		public void ClientWonFlag() {
 			Player c = Game.s.client;
-			if (c.teamNameEnum == TeamName.Blue) Game.s.teamBlueFlags++;
-			else Game.s.teamRedFlags++;
 			Game.s.inform(c.nickname + " captured the flag!");
-			Game.s.flagCaptured(c.curEntity);
+			flagWon(c.curEntity);
+		}
+
+		public void flagWon(PlayerEntity pe) {
+			if (pe.player.teamNameEnum == TeamName.Blue) Game.s.teamBlueFlags++;
+			else Game.s.teamRedFlags++;
+			Game.s.flagCaptured(pe);
 		}
 	}
 }
