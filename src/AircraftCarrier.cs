@@ -5,7 +5,7 @@ namespace Zalritor {
 		public Transform spawnPosTF;
 		public TeamName team;
 		public float runwayLength = 150f;
-		[System.NonSerialized] public mgCar jet;
+		mgCar jet;
 
 		void Awake() {
 			if (!spawnPosTF) spawnPosTF = transform;

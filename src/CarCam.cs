@@ -1,7 +1,6 @@
 using UnityEngine;
 
 namespace Zalritor {
-	// Goes on the main camera: follows the client's current entity from behind and above.
 	public class CarCam : MonoBehaviour {
 		public static CarCam s;
 		public GameObject arrowPointer;

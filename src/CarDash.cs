@@ -5,7 +5,7 @@ namespace Zalritor {
 		public static CarDash s;
 		public GameObject turboHighlight;
 		public float highlightDur = 1f;
-		[System.NonSerialized] public float highlightEnd = -1;
+		float highlightEnd = -1;
 
 		void Awake() {
 			s = this;

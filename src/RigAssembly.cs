@@ -2,10 +2,10 @@ using UnityEngine;
 
 namespace Zalritor {
 	public class RigAssembly : MonoBehaviour {
-		public Transform[] bones;
+		Transform[] bones;
 
 		public int getID(Transform t) {
-			if (bones == null || bones.Length == 0) bones = GetComponentsInChildren<Transform>();
+			if (bones == null) bones = GetComponentsInChildren<Transform>();
 			return System.Array.IndexOf(bones, t);
 		}
 	}

@@ -6,7 +6,7 @@ namespace Zalritor {
 	public class SuperChat : MonoBehaviour {
 		public static SuperChat s;
 		public Text txtLobbyPlayers;
-		[System.NonSerialized] public List<string> lobbyPlayers = new List<string>();
+		readonly List<string> lobbyPlayers = new List<string>();
 
 		void Awake() {
 			s = this;
