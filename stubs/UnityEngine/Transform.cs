@@ -48,7 +48,6 @@ namespace UnityEngine {
 		}
 		public Vector3 lossyScale => par == null ? localScale : Vector3.Scale(par.lossyScale, localScale);
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
 		public Vector3 up => rotation * Vector3.up;
