@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Component, Behaviour and MonoBehaviour (the engine can't be had here).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -9,9 +8,7 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
 		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-		public bool CompareTag(string t) => gameObject.tag == t;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => gameObject.GetComponent(type);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
@@ -31,9 +28,6 @@ namespace UnityEngine
 		public static void print(object message) => Debug.Log(message);
 
 		public void Invoke(string methodName, float time) => EngineLoop.invokes.Add((this, methodName, EngineLoop.t + time));
-		public void CancelInvoke() => EngineLoop.invokes.RemoveAll(i => ReferenceEquals(i.b, this));
-		public void CancelInvoke(string methodName) => EngineLoop.invokes.RemoveAll(i => ReferenceEquals(i.b, this) && i.m == methodName);
-		public bool IsInvoking(string methodName) => EngineLoop.invokes.Exists(i => ReferenceEquals(i.b, this) && i.m == methodName);
 
 		public Coroutine StartCoroutine(string methodName)
 		{

@@ -152,10 +152,8 @@ namespace UnityEngine
 	public class Time
 	{
 		public static float time => (float)EngineLoop.t;
-		public static float unscaledTime => time;
 		public static float deltaTime => 0.02f;
 		public static float fixedDeltaTime => 0.02f;
-		public static int frameCount => EngineLoop.frame;
 	}
 
 	public class YieldInstruction { }

@@ -16,7 +16,6 @@ namespace UnityEngine
 		public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		internal bool live => inScene && activeInHierarchy;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -27,7 +26,6 @@ namespace UnityEngine
 		}
 
 		public void SetActive(bool value) { if (active != value) { active = value; EngineLoop.Sync(this); } }
-		public bool CompareTag(string t) => tag == t;
 
 		internal void Attach(Component c)
 		{
@@ -82,7 +80,6 @@ namespace UnityEngine
 		public static GameObject FindGameObjectWithTag(string tag) { foreach (var g in EngineLoop.Live()) if (g.tag == tag) return g; return null; }
 		public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.Live().FindAll(g => g.tag == tag).ToArray();
 
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			if (!live) return;

@@ -15,26 +15,24 @@ namespace UnityEngine
 	public class Input
 	{
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
-		static readonly HashSet<string> buttons = new HashSet<string>(), bdown = new HashSet<string>();
+		static readonly HashSet<string> buttons = new HashSet<string>();
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition { get; set; }
 
 		public static void SetKey(KeyCode k, bool held) { if (!held) keys.Remove(k); else if (keys.Add(k)) down.Add(k); }
-		public static void SetButton(string name, bool held) { if (!held) buttons.Remove(name); else if (buttons.Add(name)) bdown.Add(name); }
+		public static void SetButton(string name, bool held) { if (held) buttons.Add(name); else buttons.Remove(name); }
 		public static void SetAxis(string name, float value) => axes[name] = value;
 		public static void SetMouseButton(int button, bool held) => SetKey(KeyCode.Mouse0 + button, held);
 
 		public static bool GetKey(KeyCode key) => keys.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetMouseButton(int button) => keys.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
 		public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
-		public static bool GetButtonDown(string buttonName) => bdown.Contains(buttonName);
 		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
 		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 		public static bool anyKey => keys.Count + buttons.Count > 0;
 
-		internal static void EndFrame() { down.Clear(); bdown.Clear(); }
+		internal static void EndFrame() => down.Clear();
 		internal static void Clear() { keys.Clear(); buttons.Clear(); axes.Clear(); EndFrame(); mousePosition = Vector3.zero; }
 	}
 }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public sealed class Camera : Behaviour
 	{
-		public static Camera main { get { foreach (var c in FindObjectsOfType<Camera>()) if (c.en && c.CompareTag("MainCamera")) return c; return null; } }
+		public static Camera main { get { foreach (var c in FindObjectsOfType<Camera>()) if (c.en && c.tag == "MainCamera") return c; return null; } }
 
 		public Ray ScreenPointToRay(Vector3 pos)
 		{
@@ -25,7 +25,6 @@ namespace UnityEngine
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1;
-		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = true;
@@ -89,6 +88,5 @@ namespace UnityEngine
 	public sealed class Light : Behaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1;
 	}
 }

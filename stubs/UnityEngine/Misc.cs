@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue = 0) => d.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => d.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public static bool HasKey(string key) => d.ContainsKey(key);
-		public static void DeleteKey(string key) => d.Remove(key);
 		public static void DeleteAll() => d.Clear();
 	}
 
@@ -29,7 +28,6 @@ namespace UnityEngine
 	public class Debug
 	{
 		public static void Log(object message) => Console.WriteLine(message ?? "Null");
-		public static void LogWarning(object message) => Log(message);
 		public static void LogError(object message) => Log(message);
 	}
 
@@ -40,7 +38,6 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask m) => m.value;
 		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-		public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) if (NameToLayer(n) >= 0) m |= 1 << NameToLayer(n); return m; }
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
@@ -68,7 +65,6 @@ namespace UnityEngine.Events
 	{
 		UnityAction a;
 		public void AddListener(UnityAction call) => a += call;
-		public void RemoveListener(UnityAction call) => a -= call;
 		public void Invoke() => a?.Invoke();
 	}
 
@@ -77,7 +73,6 @@ namespace UnityEngine.Events
 	{
 		UnityAction<T0> a;
 		public void AddListener(UnityAction<T0> call) => a += call;
-		public void RemoveListener(UnityAction<T0> call) => a -= call;
 		public void Invoke(T0 arg0) => a?.Invoke(arg0);
 	}
 }

@@ -17,7 +17,6 @@ namespace UnityEngine {
 		public float distance;
 		public Collider collider;
 		public Transform transform => collider == null ? null : collider.transform;
-		public Rigidbody rigidbody => collider == null ? null : collider.attachedRigidbody;
 	}
 
 	public class Collision {
