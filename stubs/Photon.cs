@@ -11,9 +11,7 @@ public class ServerSettings {
 }
 
 public class Room {
-	public string Name { get; }
 	public ExitGames.Client.Photon.Hashtable CustomProperties { get; } = new ExitGames.Client.Photon.Hashtable();
-	public Room(string name) { Name = name; }
 
 	public void SetCustomProperties(ExitGames.Client.Photon.Hashtable props) {
 		if (props != CustomProperties)
@@ -49,7 +47,7 @@ public static class PhotonNetwork {
 
 	public static bool CreateRoom(string name) {
 		if (!connected) return false;
-		room = new Room(name);
+		room = new Room();
 		return true;
 	}
 }

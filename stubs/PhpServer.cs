@@ -28,7 +28,6 @@ namespace GameServer {
 		public int requiredVersion;
 		public HashSet<string> bannedLogins = new HashSet<string>(), bannedIPs = new HashSet<string>();
 		public Dictionary<string, Account> accounts = new Dictionary<string, Account>();
-		public List<string> logs = new List<string>();
 
 		readonly string prefix;
 		HttpListener listener;
@@ -96,7 +95,6 @@ namespace GameServer {
 					if (accounts.TryGetValue(f["login"] ?? "", out a)) a.countryCode = f["countryCode"];
 					return "success";
 				case "log.php":
-					logs.Add(f["cause"]);
 					return "success";
 			}
 			return null;

@@ -164,10 +164,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { s = seconds; }
 	}
 
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; } = true;
-	}
+	public class AsyncOperation : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -181,7 +178,7 @@ namespace UnityEngine
 		internal void Tick()
 		{
 			if (done || !b) { done = true; return; }
-			if (w is WaitForSeconds ? EngineLoop.t + 1e-6 < until : w is Coroutine c ? !c.done : w is AsyncOperation a && !a.isDone) return;
+			if (w is WaitForSeconds ? EngineLoop.t + 1e-6 < until : w is Coroutine c && !c.done) return;
 			Run();
 		}
 

@@ -58,8 +58,8 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public int width { get; set; }
+		public int height { get; set; }
 	}
 
 	public sealed class Texture2D : Texture
@@ -87,6 +87,5 @@ namespace UnityEngine
 
 	public sealed class Light : Behaviour
 	{
-		public Color color { get; set; } = Color.white;
 	}
 }

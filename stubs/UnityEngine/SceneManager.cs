@@ -59,9 +59,8 @@ namespace UnityEngine
 
 	public class Cursor
 	{
-		internal static Texture2D texture;
 		public static bool visible { get; set; } = true;
 		public static CursorLockMode lockState { get; set; }
-		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Cursor.texture = texture;
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
 	}
 }

@@ -49,7 +49,6 @@ namespace UnityEngine.Networking
 	{
 		string url;
 		WWWForm form;
-		public bool isDone { get; private set; }
 		public string error { get; private set; }
 		public long responseCode { get; private set; }
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
@@ -66,7 +65,6 @@ namespace UnityEngine.Networking
 				if (responseCode >= 400) error = "HTTP/1.1 " + responseCode + " " + r.ReasonPhrase;
 			}
 			catch (Exception e) { error = WWW.Failure(e); }
-			isDone = true;
 			return new UnityWebRequestAsyncOperation();
 		}
 
