@@ -28,8 +28,7 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 		public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
 		public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
-		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
-		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+		public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
 		public static bool anyKey => keys.Count + buttons.Count > 0;
 
 		internal static void EndFrame() => down.Clear();
