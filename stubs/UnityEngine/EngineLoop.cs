@@ -152,10 +152,8 @@ namespace UnityEngine
 	public class Time
 	{
 		public static float time => (float)EngineLoop.t;
-		public static float unscaledTime => time;
 		public static float deltaTime => 0.02f;
 		public static float fixedDeltaTime => 0.02f;
-		public static int frameCount => EngineLoop.frame;
 	}
 
 	public class YieldInstruction { }
@@ -166,10 +164,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { s = seconds; }
 	}
 
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; } = true;
-	}
+	public class AsyncOperation : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -183,7 +178,7 @@ namespace UnityEngine
 		internal void Tick()
 		{
 			if (done || !b) { done = true; return; }
-			if (w is WaitForSeconds ? EngineLoop.t + 1e-6 < until : w is Coroutine c ? !c.done : w is AsyncOperation a && !a.isDone) return;
+			if (w is WaitForSeconds ? EngineLoop.t + 1e-6 < until : w is Coroutine c && !c.done) return;
 			Run();
 		}
 
