@@ -8,6 +8,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 
 		public static implicit operator ObscuredInt(int value) => new ObscuredInt(value);
 		public static implicit operator int(ObscuredInt o) => o.hidden ^ o.key;
+		public static ObscuredInt operator ++(ObscuredInt o) => (int)o + 1;
+		public static ObscuredInt operator --(ObscuredInt o) => (int)o - 1;
 		public override string ToString() => ((int)this).ToString();
 		public override bool Equals(object obj) => obj is ObscuredInt o && (int)o == (int)this;
 		public override int GetHashCode() => ((int)this).GetHashCode();
