@@ -1,4 +1,4 @@
-// The game's scenes (Lobby, Arena, Race), built from the game's own classes as a Unity scene would place them.
+// The game's scenes (Lobby, Arena, Race, and the Arena variants Lake and Rescue), built from the game's own classes as a Unity scene would place them.
 using System;
 using System.Reflection;
 using GameServer;

@@ -35,7 +35,7 @@ namespace Zalritor.Tests {
 			load("Arena");
 			steps(3.5f);
 			Assert.Equal(GameState.Battle, Game.s.gameState);
-			return Game.s.client.drivingCar ?? (mgCar)Game.s.client.curEntity;
+			return Game.s.client.drivingCar;
 		}
 	}
 }
