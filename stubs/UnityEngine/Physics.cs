@@ -217,10 +217,18 @@ namespace UnityEngine {
 					if (ob == rb || ignored.Contains((a, b)) || now.Contains((b, a)) || !Overlap(a, b, out var push)) continue;
 					now.Add((a, b));
 					Vector3 rel = rb.velocity - (ob != null ? ob.velocity : Vector3.zero), n = push.normalized;
-					rb.transform.position += push;
+					bool both = ob != null && !ob.isKinematic && (ob.constraints & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition;
+					float share = both ? ob.mass / (rb.mass + ob.mass) : 1;
+					rb.transform.position += push * share;
 					float vn = Vector3.Dot(rb.velocity, n);
 					if (vn < 0) rb.velocity -= n * vn;
 					rb.angularVelocity = n * Vector3.Dot(rb.angularVelocity, n);
+					if (both) {
+						ob.transform.position -= push * (1 - share);
+						float vo = Vector3.Dot(ob.velocity, n);
+						if (vo > 0) ob.velocity -= n * vo;
+						ob.angularVelocity = n * Vector3.Dot(ob.angularVelocity, n);
+					}
 					if (contacts.Contains((a, b)) || contacts.Contains((b, a))) continue;
 					Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = rel });
 					Send(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -rel });
