@@ -207,9 +207,15 @@ namespace UnityEngine {
 
 			var now = new HashSet<(Collider, Collider)>();
 			var owner = solids.ConvertAll(b => b.attachedRigidbody);
+			bool movable(Rigidbody body) => body != null && !body.isKinematic && (body.constraints & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition;
+			void settle(Rigidbody body, Vector3 n) {
+				float vn = Vector3.Dot(body.velocity, n);
+				if (vn < 0) body.velocity -= n * vn;
+				body.angularVelocity = n * Vector3.Dot(body.angularVelocity, n);
+			}
 			for (int i = 0; i < solids.Count; i++) {
 				Rigidbody rb = owner[i];
-				if (rb == null || rb.isKinematic || (rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition) continue;
+				if (!movable(rb)) continue;
 				BoxCollider a = solids[i];
 				for (int j = 0; j < solids.Count; j++) {
 					BoxCollider b = solids[j];
@@ -217,17 +223,13 @@ namespace UnityEngine {
 					if (ob == rb || ignored.Contains((a, b)) || now.Contains((b, a)) || !Overlap(a, b, out var push)) continue;
 					now.Add((a, b));
 					Vector3 rel = rb.velocity - (ob != null ? ob.velocity : Vector3.zero), n = push.normalized;
-					bool both = ob != null && !ob.isKinematic && (ob.constraints & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition;
+					bool both = movable(ob);
 					float share = both ? ob.mass / (rb.mass + ob.mass) : 1;
 					rb.transform.position += push * share;
-					float vn = Vector3.Dot(rb.velocity, n);
-					if (vn < 0) rb.velocity -= n * vn;
-					rb.angularVelocity = n * Vector3.Dot(rb.angularVelocity, n);
+					settle(rb, n);
 					if (both) {
 						ob.transform.position -= push * (1 - share);
-						float vo = Vector3.Dot(ob.velocity, n);
-						if (vo > 0) ob.velocity -= n * vo;
-						ob.angularVelocity = n * Vector3.Dot(ob.angularVelocity, n);
+						settle(ob, -n);
 					}
 					if (contacts.Contains((a, b)) || contacts.Contains((b, a))) continue;
 					Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = rel });
