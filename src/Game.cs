@@ -779,6 +779,7 @@ namespace Zalritor{
 				print("isSinglePlayer: curXP=" + phpLogin.curXP);
 				PlayerPrefs.SetInt("xp", phpLogin.curXP);
 				savingData = false;
+				if (savedXPCallback != null) savedXPCallback();
 				return;
 			}
 
@@ -786,6 +787,7 @@ namespace Zalritor{
 				print("WARNING: phpLogin Failed to login with IP, so unable to save data!");
 				informBottom("You must Login to save XP!", 2);
 				savingData = false;
+				if (savedXPCallback != null) savedXPCallback();
 				return;
 			}
 
@@ -796,6 +798,7 @@ namespace Zalritor{
 				informBottom("...Please Wait...", 2);
 				print("No XP Earned");
 				savingData = false;
+				if (savedXPCallback != null) savedXPCallback();
 				return;
 			}
 			

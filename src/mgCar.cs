@@ -1207,7 +1207,7 @@ namespace Zalritor
             if (!hasLandedSinceRoll)
                 return;
 
-            if (Input.GetMouseButtonDown(1) && player.cFreezeMode == 0)
+            if (Input.GetMouseButtonDown(1) && player != null && player.isClient && player.cFreezeMode == 0)
             {
                 // only mess with jump logic if there is no directional input:
                 if (steer == 0 && throttle == 0)

@@ -182,7 +182,8 @@ namespace Zalritor.Tests {
 			Assert.Equal("** ERROR: Save Failed! **", shown());
 			Assert.Equal(120, account.xp);
 			Assert.Equal(150, (int)phpLogin.initXP);
-			g.updateAndSaveClientXP(150);
+			int saved = 0;
+			g.updateAndSaveClientXP(150, () => saved++);
 			World.steps(0.1f);
 			Assert.Equal("...Please Wait...", shown());
 			Assert.Equal(120, account.xp);
@@ -192,6 +193,10 @@ namespace Zalritor.Tests {
 			Assert.Equal("You must Login to save XP!", shown());
 			Assert.Equal(120, account.xp);
 			Assert.False(g.savingData);
+			Game.isSinglePlayer = true;
+			g.updateAndSaveClientXP(310);
+			Assert.Equal(310, PlayerPrefs.GetInt("xp"));
+			Assert.Equal(3, saved);
 		}
 
 		[Fact]

@@ -116,10 +116,12 @@ namespace Zalritor.Tests {
 
 		[Fact]
 		public void jumps_from_the_ground_burns_juice_on_held_frames_and_rolls_330_degrees_then_eases_back() {
-			mgCar car = start();
-			run("hold Mouse1 1");
+			mgCar car = start(1);
+			mgCar bot = Game.s.otherPlayers[0].drivingCar;
+			run("wait 50", "hold Mouse1 1");
 			Assert.Equal(6, car.rb.velocity.y, 3);
 			Assert.False(car.isStuntRolling);
+			Assert.False(bot.isStuntRolling);
 			run("wait 60", "hold Jump 15");
 			Assert.Equal(100 - 11 + 0.4f, car.turboJuice, 2);
 			while (car.wheelsOnGround == 0) run("wait 1");
