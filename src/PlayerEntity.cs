@@ -432,7 +432,7 @@ namespace Zalritor {
 					if (r.material.name.Substring(0,7) != "ColorMe") {
 						Material[] mats = r.materials;
 						for (int i=0; i<mats.Length; i++) {
-							mats [i] = (newTeamName == "blue") ? blueMat : redMat;
+							mats [i] = Instantiate((newTeamName == "blue") ? blueMat : redMat);
 							// The client's own vehicle and other players get different emission
 							// strengths.
 							var EmissionColor = (player.isClient) ? Color.white*clientEmissive : Color.white*otherPlayerEmissive;
@@ -557,13 +557,9 @@ namespace Zalritor {
         if (nametag != null && player.isEnemy && amount < 0)  nametag.showEnemyTag();
 			}
 
-			// Goes through the health setter so the health bar and status tag update; a later
-			// clamp to 100 triggers a second, positive update.
-			health += amount;			
-
-			if (health>100) {
-				health = 100;
-			}
+			// Goes through the health setter once, already clamped to 100, so the health bar and
+			// status tag update.
+			health = Mathf.Min(health + amount, 100);
 
 			if (health <= 0) {
 				explode( injuryCause );
@@ -1167,6 +1163,7 @@ namespace Zalritor {
           optimized = true;
           return;
         }
+        optimized = false;
       } else {
         optimized = false;//for some unknown reason he gets optimized
       }

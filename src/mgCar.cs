@@ -617,6 +617,7 @@ namespace Zalritor
             foreach (Player passenger in passengers)
             {
                 passenger.GetComponent<IPassenger>().jumpOutOfHoldZone(false);
+                rb.mass -= passenger.curEntity.rb.mass;
                 if (alsoDestroyObj)
                 {
                     print("Destroying: " + passenger.nickname);
@@ -916,10 +917,12 @@ namespace Zalritor
                 if (player.isClient && passengers.Count > 0 && col.name == "VictimEscapeZone")
                 {
                     foreach (Player passenger in passengers)
+                    {
                         passenger.GetComponent<Victim>().enterEscapeZone();
+                        rb.mass -= passenger.curEntity.rb.mass;
+                    }
 
-                    // Reassigned after the loop for the same reason; mass added for these
-                    // passengers is not subtracted here.
+                    // Reassigned after the loop for the same reason.
                     passengers = new List<Player>();
                 }
             }
@@ -1049,9 +1052,9 @@ namespace Zalritor
                 if (i > curPathNum)
                 {
                     cPathsMetCurLap++;
-                    // Adds the size of the forward jump on top of the single increment, so moving
-                    // from point 4 to 7 adds 4.
-                    cPathsMetCurLap += (i - curPathNum);       // this corrects for any path jumps.
+                    // Adds the points skipped by a forward jump on top of the single increment, so
+                    // moving from point 4 to 7 adds 3 in all.
+                    cPathsMetCurLap += (i - curPathNum - 1);       // this corrects for any path jumps.
                 }
             }
 

@@ -138,7 +138,7 @@ public class phpLogin : MonoBehaviour {
         } else {
             // Got photon AppID...
             string[] ids = www.text().Split("~"[0]);
-            if (ids.Length > 1) {
+            if (ids.Length > 2) {
 
                 // Decrypt:
                 byte[] key = FromHexString("3f9a1c4e7b2d8f60a5c31e9b7d4f2a86");
@@ -303,6 +303,7 @@ public class phpLogin : MonoBehaviour {
             print("SUCCESSFULLY LOGGED DISCONNECT: " + disconnectCause);
             disconnectCause = "";
         }
+        www.Dispose();
         yield return new WaitForSeconds(1f);
         loggingDisconnect = false;
     }
@@ -800,6 +801,7 @@ public class phpLogin : MonoBehaviour {
         yield return www.SendWebRequest();
         if( www.hasError() ) {
             print( www.error );
+            www.Dispose();
         } else {
             int rank = int.Parse( www.text() );
             www.Dispose();
@@ -886,6 +888,7 @@ public class phpLogin : MonoBehaviour {
         if (www.hasError()) {
             print("countryCode DB ERROR:" + www.error + ":" + www.text());
         }
+        www.Dispose();
 
 
     }

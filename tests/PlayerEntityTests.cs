@@ -38,7 +38,7 @@ namespace Zalritor.Tests {
 				Assert.Equal(!cl, pe.transform.Find("Blip").gameObject.activeSelf);
 				Assert.True(pe.gun.isEnabled);
 				Assert.Equal(cl ? st.colorTeamBlue : st.colorTeamRed, mat(pe, "Body").color);
-				Assert.Equal(cl ? "TeamBlue" : "TeamRed", mat(pe, "Trim").name);
+				Assert.Equal(cl ? "TeamBlue(Clone)" : "TeamRed(Clone)", mat(pe, "Trim").name);
 				Assert.Equal(!cl, pe.player.isEnemy);
 				Assert.Equal(pe.player.nickname, pe.GetComponent<Nametag>().txt.text);
 			}

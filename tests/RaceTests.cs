@@ -58,8 +58,8 @@ namespace Zalritor.Tests {
 		[Fact]
 		public void client_counts_a_lap_only_past_half_the_path() {
 			mgCar c = race(3);
-			for (int i = 1; i <= 6; i++) put(c, pt(i));
-			Assert.Equal(12, (int)c.cPathsMetCurLap);
+			for (int i = 1; i <= 7; i++) put(c, pt(i));
+			Assert.Equal(7, (int)c.cPathsMetCurLap);
 			put(c, new Vector3(8, 0, 0), 10);
 			Assert.Equal(1, (int)c.curLap);
 			Assert.Equal(0, (int)c.curPathNum);
@@ -111,13 +111,13 @@ namespace Zalritor.Tests {
 			mgCar c = race(3);
 			put(c, pt(5));
 			Assert.Equal(1, (int)c.curPathNum);
-			Assert.Equal(2, (int)c.cPathsMetCurLap);
+			Assert.Equal(1, (int)c.cPathsMetCurLap);
 			Assert.Equal(3, (int)c.goalPathNum);
 			EngineLoop.Step(4);
 			Assert.Equal(5, (int)c.curPathNum);
 			put(c, pt(3), 2);
 			Assert.Equal(3, (int)c.curPathNum);
-			Assert.Equal(10, (int)c.cPathsMetCurLap);
+			Assert.Equal(5, (int)c.cPathsMetCurLap);
 
 			GameObject cut = new GameObject("AllowCutting");
 			cut.transform.position = new Vector3(-80, 1, 80);
@@ -127,7 +127,7 @@ namespace Zalritor.Tests {
 			put(c, pt(4), 2);
 			put(c, pt(8));
 			Assert.Equal(8, (int)c.curPathNum);
-			Assert.Equal(17, (int)c.cPathsMetCurLap);
+			Assert.Equal(10, (int)c.cPathsMetCurLap);
 			put(c, pt(8) + Vector3.up * 20);
 			put(c, pt(11));
 			Assert.Equal(9, (int)c.curPathNum);
