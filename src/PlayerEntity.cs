@@ -245,7 +245,7 @@ namespace Zalritor {
 
 		protected ProjectileImpact lastImpact;
 
-		bool uAssigned = false;
+		bool upgradesAssigned = false;
 
 		/// <summary>
 		/// utilized to help implement the camera's per-step position/rotation stepThru mode
@@ -332,7 +332,7 @@ namespace Zalritor {
 		/// Binds a player to this entity, sets tags, client-only objects and collision mode, and
 		/// marks the entity alive. Passing true for the second argument skips OnPlayerInserted.
 		/// </summary>
-		public virtual void insertPlayer (Player _player, bool isOverridem = false) {
+		public virtual void insertPlayer (Player _player, bool isOverridden = false) {
 			hasPlayer = true;
 			isPickUp = false;
 			player = _player;			
@@ -372,7 +372,7 @@ namespace Zalritor {
 			}
 
 			setAlive( true );
-			if (!(isOverridem)) {
+			if (!(isOverridden)) {
 				OnPlayerInserted.Invoke();
 			}
 		}
@@ -636,14 +636,14 @@ namespace Zalritor {
 		/// Death and revive both run through here so colliders, constraints, death objects and the
 		/// HUD stay consistent with the alive flag.
 		/// </summary>
-		protected virtual void setAlive (bool _isAive) {
-			isAlive = _isAive;
+		protected virtual void setAlive (bool alive) {
+			isAlive = alive;
 			if (hasPlayer && player.soldier) {
-				player.isAlive = _isAive;
+				player.isAlive = alive;
 			}
 
 			if (tf.root.GetComponent<Collider>() != null) {
-				tf.root.GetComponent<Collider>().enabled = _isAive;
+				tf.root.GetComponent<Collider>().enabled = alive;
 			}
 
 			// Freezing every axis while dead stops the wreck drifting; FixedUpdate re-checks this
@@ -656,17 +656,17 @@ namespace Zalritor {
 				// player's role are left as insertPlayer set them, so death and revive do not turn
 				// them back on.
 				if (!player || ((player.isClient || !enableIfClient.Contains(go)) && (!player.isClient || !enableIfNotClient.Contains(go)))) {
-					go.SetActive(_isAive);
+					go.SetActive(alive);
 				}
 			}
 
 			if (player && player.isClient && player.curEntity == this) {
 				if (gun && gun.isPanning) gun.setPanning(false);
-				CanvasGame.s.showHealthBar(_isAive);
+				CanvasGame.s.showHealthBar(alive);
 			}
 
 
-			if (!(_isAive)) {
+			if (!(alive)) {
 				OnDeath.Invoke();
 			}
 		}
@@ -714,11 +714,11 @@ namespace Zalritor {
 		/// multipliers do not stack. The array must reach every Game.k index.
 		/// </summary>
 		public void assignUpgrades(int[] upgrades) {			
-			if (uAssigned) {//To make sure we don't have duplicates
+			if (upgradesAssigned) {//To make sure we don't have duplicates
 				Debug.LogError("OOPS!: upgrades are already Assigned!!!");
 				return;
 			}
-			uAssigned = true;
+			upgradesAssigned = true;
 
 			if (upgrades[Game.kSpeed] > 0) {
 				// Speed upgrades multiply throttle; shield, turbo and recharge upgrades add to

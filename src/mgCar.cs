@@ -507,7 +507,7 @@ namespace Zalritor
             rb.velocity += jumpVec * jumpForce * adjJumpForce * 0.02f;
         }
 
-        public override void insertPlayer(Player driverPlayer, bool isOverriden=false)
+        public override void insertPlayer(Player driverPlayer, bool isOverridden=false)
         {
             base.insertPlayer(driverPlayer, false);
 
@@ -538,7 +538,7 @@ namespace Zalritor
                 Invoke("spawnMinions", 0.0f);
             }
 
-            if(!isOverriden)
+            if(!isOverridden)
                 OnPlayerInserted.Invoke();
         }
 

@@ -847,9 +847,9 @@ public class phpLogin : MonoBehaviour {
         updateXPstats();
         string txt = "";
         for( int i = 1; i <= Game.totalUpgrades; i++ ) {
-            int pc = getUpgradePref( Game.chosenCarNum, i );
+            int upgradeLevel = getUpgradePref( Game.chosenCarNum, i );
 
-            txt += pc + ".";
+            txt += upgradeLevel + ".";
         }
         return txt;
     }
@@ -858,8 +858,8 @@ public class phpLogin : MonoBehaviour {
 
         int[] levs = new int[ Game.totalUpgrades  ];
         for( int i = 1; i <= Game.totalUpgrades; i++ ){
-            string pcTxt = upgradesTxt.Split ("." [0]) [i-1] ;
-            levs[i-1] = int.Parse( pcTxt );
+            string upgradeLevelTxt = upgradesTxt.Split ("." [0]) [i-1] ;
+            levs[i-1] = int.Parse( upgradeLevelTxt );
         }
 
         return levs;
