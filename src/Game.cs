@@ -396,9 +396,9 @@ namespace Zalritor{
 			}
 			TextMesh newInformTxt;
 			if (informBottom){
-				newInformTxt = (TextMesh)Instantiate(infoTxtBottom, infoTxtBottom.transform.position, infoTxtBottom.transform.rotation);
+				newInformTxt = Instantiate(infoTxtBottom, infoTxtBottom.transform.position, infoTxtBottom.transform.rotation);
 			}else{
-				newInformTxt = (TextMesh)Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
+				newInformTxt = Instantiate(infoTxt, infoTxt.transform.position, infoTxt.transform.rotation);
 			}
 			
 			newInformTxt.gameObject.layer = LayerMask.NameToLayer("UI");
@@ -1020,7 +1020,7 @@ namespace Zalritor{
 			return players;
 		}
 		public List<Player> getOtherPlayersAndBots(){
-			return otherPlayers.AsEnumerable().ToList();
+			return otherPlayers.ToList();
 		}
 		
 		public List<Player> getOtherHumanPlayers(){

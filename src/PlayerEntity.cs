@@ -1040,7 +1040,7 @@ namespace Zalritor {
 		/// </summary>
 		private Vector3 getRndSpawnPosNear(Vector3 nearPos, float areaSize=0, bool preferCenter=false, bool usePadding=true) {
 			float offsetY = 30f;
-			if (GetType()==typeof(mgCar) && ((object)this as mgCar).pentityType==PentityType.Jet) {
+			if (GetType()==typeof(mgCar) && pentityType==PentityType.Jet) {
 				// Jets spawn 4000 units above nearPos's height instead of 30 units above the
 				// ground.
 				offsetY = nearPos.y+4000;

@@ -744,7 +744,7 @@ namespace Zalritor
             float minDist = 8;
             // Spreads teammates along the local x axis 8 units apart, centred on zero: 4 players
             // get -16, -8, 0, 8.
-            float dist = ((-(float)totalAtPos / 2f) + (float)indAtPos) * minDist;
+            float dist = ((-totalAtPos / 2f) + indAtPos) * minDist;
             tf.Translate( dist, 0, 0);
 
             // Face the goal.

@@ -68,7 +68,7 @@ public class phpLogin : MonoBehaviour {
         guiMode = "login";
 
         s = this;
-        splashUI = (SplashUI) FindObjectOfType( typeof( SplashUI ) );
+        splashUI = FindObjectOfType<SplashUI>();
         g = Game.s;
     }
 
@@ -680,7 +680,7 @@ public class phpLogin : MonoBehaviour {
         }
 
         initXP = playerLoginData.xp;
-        curXP = (int)initXP;
+        curXP = initXP;
 
         if (isGuest) {
             loggedWithIP = playerLoginData.ip;

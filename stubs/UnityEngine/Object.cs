@@ -33,11 +33,6 @@ namespace UnityEngine
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { var a = FindObjectsOfType<T>(); return a.Length > 0 ? a[0] : null; }
-		public static Object FindObjectOfType(Type type)
-		{
-			foreach (var g in EngineLoop.Live()) { var c = g.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			var l = new List<T>();
