@@ -209,7 +209,6 @@ namespace Zalritor{
 		void Awake(){
 			s = this;
 			cam = Camera.main;
-			var newClientData = new ClientData();
 
 			gameVersion = GameData.s.settings.photonVersion;
 			displayVersion = "220";
@@ -329,8 +328,7 @@ namespace Zalritor{
 		}
 
 		List<string> getListForTxt(TextAsset txtAsset){
-			string txtAssetStr = txtAsset.text;
-			List<string> stringList = new List<string>(txtAssetStr.Split(new string[] {"\n"}, StringSplitOptions.None));
+			List<string> stringList = new List<string>(txtAsset.text.Split(new string[] {"\n"}, StringSplitOptions.None));
 			for (int i = 0; i < stringList.Count; i++){
 				stringList[i] = stringList[i].Replace("\r", "");
 			}
@@ -862,9 +860,7 @@ namespace Zalritor{
 			form.AddField( "nickname", phpLogin.formNickname);
 			form.AddField( "xp", phpLogin.curXP);
 			
-			UnityEngine.Networking.UnityWebRequest www;
-			
-			www = UnityEngine.Networking.UnityWebRequest.Post(phpLogin.URL_playerUpdate, form);
+			UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Post(phpLogin.URL_playerUpdate, form);
 			
 			yield return www.SendWebRequest();
 			
@@ -970,18 +966,17 @@ namespace Zalritor{
 			}
 			
 			int seconds = Mathf.FloorToInt (secs);
-			int minutes = Mathf.FloorToInt (seconds/60);
+			int minutes = seconds/60;
 			
-			float _seconds = (seconds%60);
-			string minutesStr = Mathf.FloorToInt(minutes).ToString();
-			string secondsStr = Mathf.FloorToInt(_seconds).ToString();
+			string minutesStr = minutes.ToString();
+			string secondsStr = (seconds%60).ToString();
 			if (minutesStr.Length < 2) minutesStr = "0" + minutesStr;
 			if (secondsStr.Length < 2) secondsStr = "0" + secondsStr;
 			if (!showMillisecs){
 				return minutesStr + ":" + secondsStr;
 			}
 			
-			string milliSecsStr = Mathf.FloorToInt(milliSecs).ToString();
+			string milliSecsStr = milliSecs.ToString();
 			if (milliSecsStr.Length < 2) milliSecsStr = "0" + milliSecsStr;
 			return minutesStr + ":" + secondsStr + ":" + milliSecsStr;
 		}

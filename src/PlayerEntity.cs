@@ -466,13 +466,10 @@ namespace Zalritor {
 		}
 
 		public void assignColor (Color newColor) {
-			int totalNum = 0;
-
 			if (colorRenderers==null) { return; }
 
 			foreach (MeshRenderer r in colorRenderers) {
 				foreach (Material mat in r.materials) {
-					totalNum++;
 					if (mat.name.Substring(0,7)=="ColorMe") {
 						mat.color = newColor;
 					}

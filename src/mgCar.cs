@@ -713,9 +713,8 @@ namespace Zalritor
                     if(player.canExitCar && player.isClient)
                         player.soldier.driver.clientExitCar(true);
 
-                    mgGun g = gun;
-                    if (g != null)
-                        g.reset();
+                    if (gun != null)
+                        gun.reset();
                 }
             }
             
@@ -1901,12 +1900,11 @@ namespace Zalritor
                     }
                 }
 
-                float waterFriction = waterFrict;
                 Vector3 adjVel = rb.velocity;
-                adjVel *= waterFriction;
+                adjVel *= waterFrict;
                 // Vertical velocity is damped twice, so with waterFrict 0.93 it keeps about 86%
                 // per step against 93% horizontally.
-                adjVel.y *= waterFriction;
+                adjVel.y *= waterFrict;
                 try
                 {
                     rb.velocity = adjVel;
@@ -1915,7 +1913,7 @@ namespace Zalritor
                     print("OOPS! Physics went bonkers!  Reseting!");
                     rb.velocity = Vector3.zero;
                 }
-                rb.angularVelocity *= waterFriction;
+                rb.angularVelocity *= waterFrict;
 
                 if (isAlive)
                 {
@@ -1941,8 +1939,7 @@ namespace Zalritor
 
                 if (underwaterDepth>0)
                 {
-                    Vector3 adjVel = rb.velocity.newY(rb.velocity.y * waterDampY);
-                    rb.velocity = adjVel;
+                    rb.velocity = rb.velocity.newY(rb.velocity.y * waterDampY);
 
                     tf.Rotate(-Vector3.right * relativeVelocity.magnitude * waterBankingX);
                     tf.Rotate(-Vector3.forward * relativeVelocity.ClampY0().magnitude * rb.angularVelocity.y * waterBankingZ);
@@ -2433,8 +2430,7 @@ namespace Zalritor
                 // Pulls velocity toward the nose in proportion to the squared alignment and
                 // forward speed. Example: aligned (dot 1), 50 forward, aerodynamicEffect 0.01,
                 // step 0.02 gives a lerp factor of 0.01.
-                Vector3 newVelocity = Vector3.Lerp(rb.velocity, transform.forward * aerodynamics, planeDot * aerodynamics * planePower * Time.fixedDeltaTime);
-                rb.velocity = newVelocity;
+                rb.velocity = Vector3.Lerp(rb.velocity, transform.forward * aerodynamics, planeDot * aerodynamics * planePower * Time.fixedDeltaTime);
             }
 
             // jetSpeed.z is the forward speed, then jets tilt upwards to give lift

@@ -67,7 +67,6 @@ public class phpLogin : MonoBehaviour {
 
         guiMode = "login";
 
-        s = this;
         splashUI = FindObjectOfType<SplashUI>();
         g = Game.s;
     }
@@ -347,7 +346,7 @@ public class phpLogin : MonoBehaviour {
                     PhotonNetwork.connectionState != ConnectionState.Disconnecting &&
                     (cPhotonConnectAttempt <= 1 || cPhotonConnectAttempt % 120 == 0) &&
                     PhotonNetwork.connectionState == ConnectionState.Disconnected ) {
-                    bool succ = PhotonNetwork.ConnectUsingSettings( Game.gameVersion );
+                    PhotonNetwork.ConnectUsingSettings( Game.gameVersion );
                 }
             } else {
                 cPhotonConnectAttempt = 0;

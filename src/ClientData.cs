@@ -1,3 +1,0 @@
-namespace Zalritor {
-	public class ClientData { }
-}
