@@ -11,7 +11,7 @@ namespace Zalritor {
 
 		void FixedUpdate() {
 			if (!car) car = GetComponent<mgCar>();
-			if (!car || !car.hasPlayer || dead || car.player.botIsFinished || !Game.s.gameActive || car.player.cFreezeMode > 0) return;
+			if (!car || !car.hasPlayer || dead || car.player.botIsFinished || !Game.s.gameActive || car.player.cFreezeMode > (int)FreezeMode.None) return;
 			updateTarget();
 			if (car.pentityType == PentityType.Jet) return;
 			Vector2 v = getSteerVector();

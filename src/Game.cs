@@ -164,7 +164,7 @@ namespace Zalritor{
 			get{ return _client; }
 			set{
 				_client = value;
-				hasClient = !(_client == null);
+				hasClient = _client != null;
 			}
 		}
 		public Texture2D cursorHover = null;

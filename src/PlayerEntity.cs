@@ -397,7 +397,7 @@ namespace Zalritor {
       // instead ignores its own team's force field, except on wheel colliders.
       string pickUpForceFieldName = (newTeamName=="red")?"blue":"red";
       if (player.isClient && GameObject.FindGameObjectWithTag("ForceField-"+pickUpForceFieldName)!=null) {
-        GameObject pickUpForceFieldGo = GameObject.FindGameObjectWithTag("ForceField-"+pickUpForceFieldName).gameObject;
+        GameObject pickUpForceFieldGo = GameObject.FindGameObjectWithTag("ForceField-"+pickUpForceFieldName);
         pickUpForceFieldGo.layer = LayerMask.NameToLayer("ForceField-on");
         pickUpForceFieldGo.SendMessage("setOrigAlpha", 0.2f);
       } else if (newTeamName.Length>0 && GameObject.FindGameObjectWithTag("ForceField-"+newTeamName)) {
@@ -547,7 +547,7 @@ namespace Zalritor {
 
 				// Dead, out-of-health, finished or frozen entities take no change, which also
 				// means healing cannot bring back a dead entity.
-				if (!isAlive || health<=0 || player.botIsFinished || player.cFreezeMode!=0) { 
+				if (!isAlive || health<=0 || player.botIsFinished || player.cFreezeMode!=(int)FreezeMode.None) { 
 					return; 
 				}
 
@@ -793,7 +793,7 @@ namespace Zalritor {
 			rb.angularVelocity = freezeAngVel;
 			
 			isAlive = true;
-		  player.cFreezeMode = 0;
+		  player.cFreezeMode = (int)FreezeMode.None;
 			if (Radar.s) Radar.s.setVisible(true);
 		}
 

@@ -212,7 +212,7 @@ namespace Zalritor
         [NonSerialized]
         public bool useRayCol = false;
 
-        UnityEngine.Vector2 addMouseOffsetPan = UnityEngine.Vector2.zero;
+        Vector2 addMouseOffsetPan = Vector2.zero;
         bool insideAllowCutting = false;
         [NonSerialized]
         public Transform inGravZone = null;
@@ -676,19 +676,18 @@ namespace Zalritor
                 int i = 0;
                 foreach (GameObject blastObj in blastObjs)
                 {
-                    Vector3 u3VecUP = new Vector3(0, 1, 0);
-                    Vector3 pos = (deathPos + u3VecUP + (UnityEngine.Random.onUnitSphere * 2));
+                    Vector3 pos = (deathPos + Vector3.up + (UnityEngine.Random.onUnitSphere * 2));
 
                     if (blastObj.tag == "BlastTire")
                     {
-                        pos = superWheels[i].transform.position + u3VecUP;
+                        pos = superWheels[i].transform.position + Vector3.up;
                     }
 
                     GameObject shrapnelGO = Instantiate(blastObj, pos, Quaternion.identity);
 
                     if (blastObjRndForce != 0)
                     {
-                        shrapnelGO.GetComponent<Rigidbody>().AddForce((shrapnelGO.transform.position - base.transform.position).normalized * blastObjRndForce);
+                        shrapnelGO.GetComponent<Rigidbody>().AddForce((shrapnelGO.transform.position - transform.position).normalized * blastObjRndForce);
                         shrapnelGO.GetComponent<Rigidbody>().AddForce(UnityEngine.Random.onUnitSphere * blastObjRndForce);
                     }
                     shrapnelGO.GetComponent<Rigidbody>().velocity += rbDeathVel;
@@ -1080,9 +1079,9 @@ namespace Zalritor
                     float distToNextPoint = Vector3.Distance(tf.position, Paths.s.points[i + 1].position);
 
                     // check for too far from track.  This kills off bad bots:
-                    if (player.isClient == true && Game.chosenPhase!=Game.kPhaseFreeRoam && distToCurPoint > Game.maxDistToTrack && distToCurPoint > Game.maxDistToTrack)
+                    if (player.isClient && Game.chosenPhase!=Game.kPhaseFreeRoam && distToCurPoint > Game.maxDistToTrack)
                     {
-                        print("Too Far From Track!  Wrong Way!   distToCurPoint:" + distToCurPoint + "    isPlayer=" + (player.isClient == true));
+                        print("Too Far From Track!  Wrong Way!   distToCurPoint:" + distToCurPoint + "    isPlayer=" + player.isClient);
                         wrongWay();
                     }
 
@@ -1209,13 +1208,13 @@ namespace Zalritor
             if (!hasLandedSinceRoll)
                 return;
 
-            if (Input.GetMouseButtonDown(1) && player != null && player.isClient && player.cFreezeMode == 0)
+            if (Input.GetMouseButtonDown(1) && player != null && player.isClient && player.cFreezeMode == (int)FreezeMode.None)
             {
                 // only mess with jump logic if there is no directional input:
                 if (steer == 0 && throttle == 0)
                 {
                     if (jumpEnabled 
-                            && player.cFreezeMode == 0 
+                            && player.cFreezeMode == (int)FreezeMode.None 
                             && cJumpLock==0 && 
                             (wheelsOnGround > 0
                             || isFloating)
@@ -1299,7 +1298,7 @@ namespace Zalritor
 
         private void updateRollStunt()
         {
-            if (player.cFreezeMode == 0 && pressingRoll)
+            if (player.cFreezeMode == (int)FreezeMode.None && pressingRoll)
             {
                 // Only for rolls with a forward or back part; opposing local velocity is removed
                 // so the impulse isn't eaten.
@@ -1375,7 +1374,7 @@ namespace Zalritor
             if(!readClientInputs)
                 return;
             
-            if(player.cFreezeMode > 0)
+            if(player.cFreezeMode > (int)FreezeMode.None)
             {
                 steer = 0;
                 throttle = 0;
@@ -1447,7 +1446,7 @@ namespace Zalritor
                     }
                     if (pentityType == PentityType.Car || pentityType == PentityType.Boat)
                     {
-                        if (Input.GetButton("Jump") && jumpEnabled && player.cFreezeMode == 0)
+                        if (Input.GetButton("Jump") && jumpEnabled && player.cFreezeMode == (int)FreezeMode.None)
                         {
                             pressingJump = true;
                         }
@@ -1460,7 +1459,7 @@ namespace Zalritor
 
                     bool jumpTurboActive = false;
                     #region jumping code
-                    if (jumpEnabled && player.cFreezeMode == 0 && pressingJump)
+                    if (jumpEnabled && player.cFreezeMode == (int)FreezeMode.None && pressingJump)
                     {
                         if (pentityType == PentityType.Car || pentityType == PentityType.Boat)
                         {
@@ -1772,7 +1771,7 @@ namespace Zalritor
 
             if (!hasPlayer) return;
 
-            if (player.cFreezeMode > 0)
+            if (player.cFreezeMode > (int)FreezeMode.None)
                 return;
 
             if (!isAlive) return;
@@ -2236,7 +2235,7 @@ namespace Zalritor
                     // about 35% after 10 steps.
                     angularVelocity.y *= steerDampCoef;
 
-                    rb.angularVelocity = base.transform.TransformDirection(angularVelocity);
+                    rb.angularVelocity = transform.TransformDirection(angularVelocity);
                 }
             }
             #endregion

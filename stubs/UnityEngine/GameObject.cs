@@ -11,7 +11,6 @@ namespace UnityEngine
 		public Transform transform { get; private set; }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		internal bool live => inScene && activeInHierarchy;
